@@ -147,8 +147,8 @@ namespace SolvoFen {
         public static string EscapeValue(string valueToPrepare) {
             string val = valueToPrepare;
             try {
-                if (val.Contains(CSV_DELIM) || val.ContainsNewLine()) {
-                    val = val.SurroundQuote();
+                if (val.Contains(CSV_DELIM) || VNString.ContainsNewLine(val)) {
+                    val = VNString.SurroundQuote(val);
                 }
             } catch (Exception ex) {
                 throw MqEventLog.LogError(MqException.Wrap(ex));

@@ -5,7 +5,6 @@ using System.Net.Mail;
 using System.Net.Mime;
 using System.Linq;
 using SolvoFen;
-using MqWrkHrs;
 
 namespace SolvoFen {
     public class Email : IVNEmail {
