@@ -1039,6 +1039,7 @@ namespace SolvoFen
                 if (blnAddedPrevious)
                 {
                     result += seperator;
+                    blnAddedPrevious = false;
                 }
 
                 if (item != null)

@@ -90,10 +90,9 @@ namespace SolvoFen
 			{
                 foreach (string charString in new string[] { CHAR_AMPERSAND, CHAR_SEMI_COLON, CHAR_EQUAL_SIGN })
 				{
-					// This relies on UrlPathEncode leaving these three characters unchanged, so
-					// each Replace swaps a character for itself. Text escaped by PropStringEncode
-					// therefore keeps its "%26", "%3B" and "%3D" sequences.
-					strPropString = strPropString.Replace(HttpUtility.UrlPathEncode(charString), charString);
+					// Turns the "%26", "%3B" and "%3D" written by PropStringEncode back into
+					// '&', ';' and '='.
+					strPropString = strPropString.Replace(Uri.EscapeDataString(charString), charString);
 				}
 
 				return strPropString;
