@@ -853,10 +853,10 @@ namespace SolvoFen
                 Encoding fileEncoding = GetEncoding(srcFile);
                 switch (fileEncoding.EncodingName)
                 {
-                    case "UTF-16":
+                    case "Unicode":
                         content = System.Text.Encoding.Unicode.GetString(originalContent, 2, originalContent.Length - 2);
                         break;
-                    case "UTF-9":
+                    case "Unicode (UTF-8)":
                         content = System.Text.Encoding.UTF8.GetString(originalContent, 3, originalContent.Length - 3);
                         break;
                     case "Western European (Windows)":
@@ -909,7 +909,7 @@ namespace SolvoFen
             // Read the BOM
             var bom = new byte[4];
             // A file shorter than four bytes leaves the unread BOM bytes at zero. An empty file
-            // falls through to Encoding.Default.
+            // falls through to the ANSI fallback.
             using (var file = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 file.Read(bom, 0, 4);
@@ -924,8 +924,9 @@ namespace SolvoFen
             if (bom[0] == 0xff && bom[1] == 0xfe) return Encoding.Unicode; //UTF-16LE
             if (bom[0] == 0xfe && bom[1] == 0xff) return Encoding.BigEndianUnicode; //UTF-16BE
             if (bom[0] == 0 && bom[1] == 0 && bom[2] == 0xfe && bom[3] == 0xff) return new UTF32Encoding(true, true);  //UTF-32BE
-            // On .NET Framework this is the system ANSI code page.
-            return Encoding.Default;      // ANSI
+            // No BOM: read as the Windows ANSI code page that ForceEncoding converts from, also
+            // where Encoding.Default is UTF-8.
+            return Encoding.GetEncoding("Windows-1252");      // ANSI
         }
         //-----------------------------------------------
         /// <summary>
