@@ -68,7 +68,7 @@ namespace SolvoFen {
                                     if (trimValues) {
                                         val = val.Trim();
                                     }
-                                    row[colName] = val;
+                                    row[colName.Trim()] = val;
                                     if (!string.IsNullOrEmpty(val)) {
                                         isEmpty = false;
                                     }
