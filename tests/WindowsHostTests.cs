@@ -15,7 +15,13 @@ namespace SolvoFen.Tests
 
         private static Process Sleep(string seconds)
         {
-            return Process.Start(new ProcessStartInfo("/usr/bin/sleep", seconds) { UseShellExecute = false });
+            Process process = Process.Start(new ProcessStartInfo("/usr/bin/sleep", seconds) { UseShellExecute = false });
+            // Until the child has run exec, /proc shows the forked test host instead.
+            for (int i = 0; i < 50 && !File.ReadAllText("/proc/" + process.Id + "/cmdline").StartsWith("/usr/bin/sleep"); i++)
+            {
+                System.Threading.Thread.Sleep(20);
+            }
+            return process;
         }
 
         private static void Stop(Process process)
