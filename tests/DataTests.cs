@@ -191,6 +191,8 @@ namespace SolvoFen.Tests
             users.Execute("CREATE TABLE u (id INTEGER)");
             Assert.Equal(1, MqCenUtils.GetNewID(users, "u", "id"));
             Assert.Throws<NullReferenceException>(() => MqCenUtils.GetDefConnection(stores));
+            stores.Add(new MqDBTools404.CMqDataStore(MqDBTools404.cenDataStoreType.cenDef, connectionString));
+            Assert.Equal(1, MqCenUtils.GetNewID(MqCenUtils.GetDefConnection(stores), "items", "id"));
         }
 
         [Fact]
