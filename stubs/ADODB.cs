@@ -15,7 +15,7 @@ namespace ADODB
     public enum ObjectStateEnum { adStateClosed = 0, adStateOpen = 1 }
     public enum ConnectModeEnum { adModeUnknown = 0 }
     public enum StreamOpenOptionsEnum { adOpenStreamUnspecified = -1 }
-    public enum StreamWriteEnum { adWriteChar = 0, adWriteLine = 1 }
+    public enum StreamWriteEnum { adWriteChar = 0 }
     public enum StreamTypeEnum { adTypeBinary = 1, adTypeText = 2 }
     public enum CursorTypeEnum { adOpenUnspecified = -1, adOpenForwardOnly = 0, adOpenKeyset = 1, adOpenDynamic = 2, adOpenStatic = 3 }
     public enum LockTypeEnum { adLockUnspecified = -1, adLockReadOnly = 1, adLockPessimistic = 2, adLockOptimistic = 3, adLockBatchOptimistic = 4 }
@@ -94,7 +94,7 @@ namespace ADODB
 
         public string Name { get; }
 
-        internal Type DataType { get; set; }
+        internal Type DataType { get; }
 
         public object Value
         {
@@ -473,10 +473,6 @@ namespace ADODB
         {
             _text.Remove(Position, _text.Length - Position);
             _text.Append(Data);
-            if (Options == StreamWriteEnum.adWriteLine)
-            {
-                _text.Append("\r\n");
-            }
             Position = _text.Length;
         }
 
