@@ -88,9 +88,11 @@ namespace SolvoFen
 
             try
             {
-                // A fresh rate counter has no earlier sample to compare with on its first
-                // NextValue, so this reading is usually 0.
+                // A fresh rate counter's first NextValue only primes it, so the value is read
+                // after a 500 ms sample.
                 PerformanceCounter cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
+                cpuCounter.NextValue();
+                System.Threading.Thread.Sleep(500);
                 result = cpuCounter.NextValue();
             }
             catch (Exception ex)

@@ -25,15 +25,15 @@ namespace SolvoFen
             // Default to no change
             string sNewFilename = filenameWithExtension;
 
-            // The length test uses the whole input, directories included, but only the bare name
-            // is cut. The result never includes the directory.
+            // The length test uses the file name alone, and only the bare name is cut. A shortened
+            // result never includes the directory.
             var sFilenameWithoutExt = Path.GetFileNameWithoutExtension(filenameWithExtension);
             var sExtension = Path.GetExtension(filenameWithExtension);
 
             string strReducedFilename = string.Empty;
             string strIterationSuffix = string.Empty;
 
-            int filenameLength = filenameWithExtension.Length;
+            int filenameLength = Path.GetFileName(filenameWithExtension).Length;
 
             // Verify a shortening is required
             if (filenameLength > 0 && charLimit > 0 && filenameLength >= charLimit)
@@ -43,8 +43,7 @@ namespace SolvoFen
                 // Example: limit 10 and "LongFilename.txt" (16 characters). The limit drops to 6
                 // after the 4-character extension, the name is cut to 5 characters, and the result
                 // is "LongF.txt", one character under the limit. The cut throws
-                // ArgumentOutOfRangeException if the bare name is shorter than the reduced limit
-                // minus one, or if the extension is at least as long as the limit.
+                // ArgumentOutOfRangeException if the extension is at least as long as the limit.
                 int filenameNoExtLength = filenameLength - extLength;
 
                 // Shorten the filename not the extension
@@ -101,13 +100,14 @@ namespace SolvoFen
                 float sum = 0;
 
                 // The first NextValue only primes the counter and returns 0. The next three
-                // samples are averaged, so each call blocks for about 600 ms.
+                // samples, each taken 200 ms after the one before, are averaged, so each call
+                // blocks for about 600 ms.
                 cpuCounter.NextValue();
                 for (i = 1; i <= 3; i++)
                 {
+                    Thread.Sleep(200);
                     float val = cpuCounter.NextValue();
                     sum += val;
-                    Thread.Sleep(200);
                 }   
                 return sum / 3;
             }

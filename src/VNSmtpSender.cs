@@ -100,6 +100,7 @@ namespace SolvoFen
                 MqEventLog.LogInformation("Mail sender host:" + _mailSender.Host + "\n Mail sender port:" + _mailSender.Port + "\n Mail sender crendetials:" + _mailSender.Credentials + "\n Mail sender port:" + _mailSender.Port + "\n Mail sender target:" + _mailSender.TargetName+"\n Mail sender ssl:"+_mailSender.EnableSsl.ToString(), MqEventLog.EventLogLevel.NormalMed);
                 
                 m_strFailedAddresses = "";
+                m_strLastError = "";
 
                 // An empty user name means the process's own Windows identity is used.
                 if (m_strUsername != "")

@@ -110,22 +110,22 @@ namespace SolvoFen
 			string versionValue = versionBuilder.ToString();
 
 			decimal converted;
-			// Parsing uses the current culture, but the built string always uses '.'. A failed
+			// The built string always uses '.', so it is parsed with the invariant culture. A failed
 			// parse leaves the value at 0.
-			decimal.TryParse(versionValue, out converted);
+			decimal.TryParse(versionValue, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out converted);
 
 			// NOTES if the decimal part is to big; cut off the last number
 			int dotPos = versionValue.IndexOf('.');
 			int decimalPartLength = versionValue.Length - dotPos - 1;
 
-			// While the integer part is longer than four characters or there are more than 14
-			// decimals, the whole value is divided by ten and cut back to 14 decimals. The result
-			// is therefore scaled down, not just shortened.
+			// While the integer part is longer than four characters, the whole value is divided by
+			// ten; more than 14 decimals are cut back to 14.
 			if (dotPos > 4 || decimalPartLength > 14)
 			{
 				do
 				{
-					converted /= 10; // we divide to get rid of last number
+					if (dotPos > 4)
+						converted /= 10; // we divide to get rid of last number
 					versionValue = converted.ToString("G29", System.Globalization.CultureInfo.InvariantCulture);
 					dotPos = versionValue.IndexOf('.');
 					decimalPartLength = versionValue.Length - dotPos - 1;
@@ -133,7 +133,7 @@ namespace SolvoFen
 					{
 						int cut = dotPos + 1 + 14;
 						versionValue = versionValue.Substring(0, Math.Min(cut, versionValue.Length));
-						decimal.TryParse(versionValue, out converted);
+						decimal.TryParse(versionValue, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out converted);
 					}
 				}
 				while (dotPos > 4 || decimalPartLength > 14);

@@ -109,10 +109,7 @@ namespace SolvoFen
                             string temp = string.Format("{0:X}", i);
 
                             //add the extra 0 to replace the missing values
-                            if (temp.Length == 2)
-                            {
-                                temp = "00" + temp;
-                            }
+                            temp = temp.PadLeft(4, '0');
                             strRet = strRet + "x" + temp;
                         }
                     }

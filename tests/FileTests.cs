@@ -166,6 +166,7 @@ namespace SolvoFen.Tests
             Assert.Equal("L (2).txt", MqUtils.ShortenFilenameToCharLimit(10, "LongFilename.txt", new ArrayList { "LongF.txt" }));
             Assert.Equal("L (3).txt", MqUtils.ShortenFilenameToCharLimit(10, "LongFilename.txt", new ArrayList { "LongF.txt", "L (2).txt" }));
             Assert.Equal("short.txt", MqUtils.ShortenFilenameToCharLimit(20, "short.txt", null));
+            Assert.Equal("/data/exports/2026/Report.pdf", MqUtils.ShortenFilenameToCharLimit(12, "/data/exports/2026/Report.pdf", null));
         }
 
         [Fact]

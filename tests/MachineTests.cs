@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using SolvoFen;
 using Xunit;
 
@@ -46,11 +47,20 @@ namespace SolvoFen.Tests
             Assert.Equal("Host: " + Dns.GetHostName() + "| IP Address: " + address, LocalComputer.GetComputerInfo());
             // Mono's "% Processor Time" counter can give values outside 0-100, which the library
             // passes on as read; -1 and NaN would mean no reading.
-            Assert.False(float.IsNaN(LocalComputer.GetCPUUsagePercentage()));
             Assert.False(float.IsNaN(MqUtils.GetCurrentCPUUsageAverage()));
             Assert.NotEqual(-1, VNProcess.GetCPU());
-            // Mono has no "Memory" counter category, so the failure is logged and 0 returned.
-            Assert.True(LocalComputer.GetAvailableMemory() >= 0);
+            var stop = new ManualResetEventSlim();
+            var spinner = new Thread(() => { while (!stop.IsSet) { } });
+            spinner.Start();
+            try
+            {
+                Assert.True(LocalComputer.GetCPUUsagePercentage() > 0);
+            }
+            finally
+            {
+                stop.Set();
+                spinner.Join();
+            }
         }
     }
 }

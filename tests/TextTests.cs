@@ -73,6 +73,7 @@ namespace SolvoFen.Tests
             Assert.Equal("a%3D1%3Bb%26c", encoded);
             Assert.Equal("a=1;b&c", VNString.PropStringDecode(encoded));
             Assert.Equal("First_Name-1.x0020x0026", XML.Encode("First_Name-1. &"));
+            Assert.Equal("ax0009b", XML.Encode("a\tb"));
         }
 
         [Fact]
@@ -182,6 +183,17 @@ namespace SolvoFen.Tests
             Assert.True(SolvoFen.Version.IsVersionGreater("1.2.1", "1.2"));
             Assert.False(SolvoFen.Version.IsVersionGreater("2.0", "2.0"));
             Assert.Equal(1.00020003m, SolvoFen.Version.ConvertVersionNumberToDecimal("1.2.3"));
+            Assert.Equal(1.00020003000400m, SolvoFen.Version.ConvertVersionNumberToDecimal("1.2.3.4.5"));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(1.00020003m, SolvoFen.Version.ConvertVersionNumberToDecimal("1.2.3"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -333,6 +333,8 @@ namespace SolvoFen.Tests
                 Assert.False(sender.Send(refused));
                 Assert.Equal("refused@corp.test;", sender.FailedAddresses);
                 Assert.Equal("Failed to deliver message to refused@corp.test;", sender.LastErrorText);
+                Assert.True(sender.Send(ccOnly));
+                Assert.Equal("", sender.LastErrorText);
             }
         }
 }
