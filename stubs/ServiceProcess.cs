@@ -52,8 +52,18 @@ namespace System.ServiceProcess
             }
         }
 
+        /// <summary>
+        /// Throws InvalidOperationException for a service whose startup mode is Disabled (Start=4).
+        /// </summary>
         public void Start()
         {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("System\\CurrentControlSet\\services\\" + _serviceName))
+            {
+                if (key != null && Equals(key.GetValue("Start"), 4))
+                {
+                    throw new InvalidOperationException("Cannot start service " + _serviceName + " on computer '.': it is disabled.");
+                }
+            }
             SetStatus(ServiceControllerStatus.Stopped, ServiceControllerStatus.Running);
         }
 

@@ -201,6 +201,8 @@ namespace SolvoFen.Tests
             const int adVarWChar = 202, adInteger = 3, adDBTimeStamp = 135, jet = 1, sqlServer = 2;
             Assert.Equal("'O''Brien'", MqCenUtils.FormatValue("O'Brien", adVarWChar, sqlServer, false));
             Assert.Equal("12.5", MqCenUtils.FormatValue("12.50", adInteger, sqlServer, false));
+            Assert.Equal("20230615123456789", MqCenUtils.FormatValue("20230615123456789", 20, sqlServer, false));
+            Assert.Equal("1", MqCenUtils.FormatValue("-1", 11, sqlServer, false));
             Assert.Equal("#2020-01-02 03:04:05#", MqCenUtils.FormatValue("2020-01-02 03:04:05", adDBTimeStamp, jet, false));
             Assert.Equal("'2020-01-02 00:00:00'", MqCenUtils.FormatValue("2020-01-02", adDBTimeStamp, sqlServer, false));
             Assert.Equal("[Name]", MqCenUtils.FormatColumn("Name", adVarWChar, sqlServer));

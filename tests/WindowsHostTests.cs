@@ -44,6 +44,8 @@ namespace SolvoFen.Tests
             ini.Write("server", "db02", "DATABASE");
             Assert.Equal("db02", ini.Read("SERVER", "database"));
             Assert.Equal("1433", ini.Read("Port", "Database"));
+            ini.Write("Title", "\"  Quarterly report \"", "Database");
+            Assert.Equal("  Quarterly report ", ini.Read("Title", "Database"));
             Assert.True(ini.KeyExists("Theme", "UI"));
             Assert.Equal("", ini.Read("Missing", "Database"));
             Assert.False(ini.KeyExists("Theme", "Database"));
@@ -137,6 +139,8 @@ namespace SolvoFen.Tests
 
                 new WindowsService(manual).SetStartupMode(WindowsService.StartUpMode.Disabled);
                 Assert.Equal(4, Registry.LocalMachine.OpenSubKey(SERVICES + manual).GetValue("Start"));
+                Assert.False(WindowsService.Start(manual, wait, false));
+                Assert.Equal(System.ServiceProcess.ServiceControllerStatus.Stopped, new System.ServiceProcess.ServiceController(manual).Status);
                 Assert.False(WindowsService.Start("NoSuchService" + name, wait, false));
                 Assert.Throws<NullReferenceException>(() => WindowsService.GetStartupMode("NoSuchService" + name));
             }

@@ -148,6 +148,12 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
             char name[MAX_LINE], copy[MAX_LINE];
             strcpy(copy, key_of(ini.lines[line], name));
             strcpy(value, trim(copy));
+            /* One enclosing pair of matching quotes is dropped after trimming. */
+            length = strlen(value);
+            if (length >= 2 && (value[0] == '"' || value[0] == '\'') && value[length - 1] == value[0]) {
+                memmove(value, value + 1, length - 2);
+                value[length - 2] = '\0';
+            }
         }
     }
     release(&ini);
