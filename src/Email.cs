@@ -306,7 +306,7 @@ namespace SolvoFen {
 
             if (emailAddress.IndexOf('@') < 1) {
                 retVal = true;
-            } else if (IsInDomain(emailAddress, DEMO_DOMAIN)) {
+            } else if (IsInDomain(emailAddress, DEMO_DOMAIN) || IsInDomain(emailAddress, DEMO_DOMAIN_2)) {
                 retVal = true;
             }
 

@@ -59,7 +59,7 @@ namespace SolvoFen
             _restClient = new RestClient(baseURL);
             // This sets the process-wide protocol list, so creating any HTTPClient changes TLS
             // settings for every other connection in the process too.
-            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             this.BaseURL = baseURL;
             // Basic authentication is attached only when a user name is given; an empty password
             // with a user name still sends credentials.

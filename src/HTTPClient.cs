@@ -53,8 +53,8 @@ namespace SolvoFen
             // ServicePointManager.SecurityProtocol is process-wide, so creating any HTTPClient
             // sets the allowed TLS versions for every connection in the process.
             _restClient = new RestClient(baseURL);
-            //TLS1, TLS1.1, TLS1.2
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            //TLS1.2
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
             BaseURL = baseURL;
             // Basic authentication is attached only when a user name is given. An empty password

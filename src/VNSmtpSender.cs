@@ -26,7 +26,7 @@ namespace SolvoFen
         public VNSmtpSender()
         {
             // Use latest protocols that are known to be secure.
-            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
+            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
         }
 
         public string Host
@@ -82,7 +82,7 @@ namespace SolvoFen
             //recieved in seconds
             set { _mailSender.Timeout = value * 1000; }
 
-            get { return _mailSender.Timeout; }
+            get { return _mailSender.Timeout / 1000; }
         }
 
         #region Public methods
@@ -126,9 +126,8 @@ namespace SolvoFen
 
                 MailMessage mailMessage = objEmail.MailMessage();
                 
-                // With no To recipients, nothing is sent but true is still returned, including
-                // when only CC or BCC were set.
-                if (mailMessage != null && mailMessage.To.Count > 0)
+                // With no To, CC or BCC recipients, nothing is sent but true is still returned.
+                if (mailMessage != null && mailMessage.To.Count + mailMessage.CC.Count + mailMessage.Bcc.Count > 0)
                 {
                     _mailSender.Send(mailMessage);
                 }
@@ -147,6 +146,12 @@ namespace SolvoFen
 
                 m_strLastError = "Failed to deliver message to " + m_strFailedAddresses;
 
+                blnReturn = false;
+            }
+            catch (SmtpFailedRecipientException ex)
+            {
+                m_strFailedAddresses = ex.FailedRecipient + ";";
+                m_strLastError = "Failed to deliver message to " + m_strFailedAddresses;
                 blnReturn = false;
             }
             catch (Exception ex)

@@ -97,7 +97,7 @@ namespace SolvoFen.Tests
             Assert.False(Email.IsInDomain("x@corp.com", "y@other.com"));
             Assert.True(Email.IsDemoEmail("someone@yourcompany"));
             Assert.True(Email.IsDemoEmail("noat"));
-            Assert.False(Email.IsDemoEmail("someone@yourcompany.com"));
+            Assert.True(Email.IsDemoEmail("someone@yourcompany.com"));
             Assert.True(Email.IsValidEmailAddressText("Ann <ann@corp.com>"));
             Assert.False(Email.IsValidEmailAddressText("ann(at)corp.com"));
             Assert.True(Email.ContainsInvalidCharacters("a;b"));

@@ -104,6 +104,7 @@ namespace SolvoFen.Tests
             using (var server = new WebServer(Answer))
             {
                 var client = new HTTPClient(server.BaseUrl) { SessionToken = "tok" };
+                Assert.Equal(SecurityProtocolType.Tls12, ServicePointManager.SecurityProtocol);
                 client.Headers = new List<HTTPClient.HTTPItem> { new HTTPClient.HTTPItem { Name = "X-Trace", Value = "t1" } };
                 string content = client.Post("items", new Reply { Name = "n", Count = 2 }, out HttpStatusCode status);
                 Assert.Equal(HttpStatusCode.OK, status);
@@ -323,8 +324,9 @@ namespace SolvoFen.Tests
                 var ccOnly = new VNEmail();
                 ccOnly.SetFrom("", "me@corp.test");
                 ccOnly.AddCC("", "cc@corp.test");
-                Assert.True(sender.Send(ccOnly));
-                Assert.Single(server.Messages);
+                ccOnly.Body = "x";
+                Assert.True(sender.Send(ccOnly), sender.LastErrorText);
+                Assert.Equal(2, server.Messages.Count);
 
                 var refused = new VNEmail();
                 refused.SetFrom("", "me@corp.test");
