@@ -89,10 +89,12 @@ namespace SolvoFen
             string extension = System.IO.Path.GetExtension(fileName).ToLower();
             // The extension, with its leading dot, names the HKEY_CLASSES_ROOT subkey whose
             // "Content Type" value is read. A missing key or value gives "".
-            RegistryKey regKey = Registry.ClassesRoot.OpenSubKey(extension);
-            if (regKey != null && regKey.GetValue("Content Type") != null)
+            using (RegistryKey regKey = Registry.ClassesRoot.OpenSubKey(extension))
             {
-                result = regKey.GetValue("Content Type").ToString();
+                if (regKey != null && regKey.GetValue("Content Type") != null)
+                {
+                    result = regKey.GetValue("Content Type").ToString();
+                }
             }
             return result;
         }

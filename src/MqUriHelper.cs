@@ -43,23 +43,23 @@ namespace SolvoFen
                 while (index > 0)
                 {
                     key = query.Substring(0, index);
+                    key = key.Substring(key.LastIndexOf('&') + 1);
                     nextIndex = query.IndexOf('&', index + 1);
 
                     if (nextIndex != -1)
                     {
                         value = query.Substring(index + 1, nextIndex - index - 1);
-                        // Hashtable.Add throws on a duplicate key, so a name that appears twice
-                        // makes the whole call fail.
-                        args.Add(key, value);
+                        // A name that appears twice keeps its last value.
+                        args[key] = value;
                     }
                     else
                     {
                         value = query.Substring(index + 1);
-                        args.Add(key, value);
+                        args[key] = value;
                         break;
                     }
-                    // After an '&', parsing resumes on the rest of the string. A pair with no '='
-                    // or with an empty name stops the loop, so any pairs after it are dropped.
+                    // After an '&', parsing resumes on the rest of the string. A field with no '='
+                    // is skipped; an empty name stops the loop, so any pairs after it are dropped.
                     query = query.Substring(nextIndex + 1);
                     index = query.IndexOf('=');
                 }

@@ -84,25 +84,26 @@ namespace SolvoFen
             {
                 //we need to remove the ?, if exists
                 tS = tS.Substring(1, tS.Length - 1);
-                // A pair with no '=' or an empty name ends parsing, because p must be above zero.
+                // An empty name ends parsing, because p must be above zero; a field with no '=' is
+                // skipped.
                 int p = tS.IndexOf('=');
 
                 int pE = -1;
                 while (p > 0)
                 {
                     tName = tS.Substring(0, p);
+                    tName = tName.Substring(tName.LastIndexOf('&') + 1);
                     pE = tS.IndexOf('&', (p + 1));
                     if (pE != -1)
                     {
                         tval = tS.Substring((p + 1), (pE - p - 1));
-                        // Hashtable.Add throws on a repeated name, so a query like "a=1&a=2"
-                        // throws to the caller.
-                        tHash.Add(tName, tval);
+                        // A repeated name keeps its last value.
+                        tHash[tName] = tval;
                     }
                     else
                     {
                         tval = tS.Substring(p + 1);
-                        tHash.Add(tName, tval);
+                        tHash[tName] = tval;
                         break;
                     }
                     // Drops the pair just read so the next IndexOf starts at the following name.
@@ -116,8 +117,8 @@ namespace SolvoFen
         public static string Combine(string uri1, string uri2)
         {
             // Exactly one '/' joins the parts: "a/" and "/b" give "a/b".
-            uri1 = uri1.TrimEnd('/');
-            uri2 = uri2.TrimStart('/');
+            uri1 = (uri1 ?? "").TrimEnd('/');
+            uri2 = (uri2 ?? "").TrimStart('/');
             return String.Format("{0}/{1}", uri1, uri2);
         }
 
@@ -219,8 +220,8 @@ namespace SolvoFen
         {
             if (queryStringToAppend.Length > 0)
             {
-                // Values are decoded and then encoded again so that text arriving already escaped
-                // is not escaped twice.
+                // Values are decoded by ParseQueryString and then encoded again so that text arriving
+                // already escaped is not escaped twice.
                 var nvc = HttpUtility.ParseQueryString(queryStringToAppend);
                 queryStringToAppend = "";
                 foreach (string tKey in nvc.AllKeys)
@@ -229,7 +230,6 @@ namespace SolvoFen
                     {
                         queryStringToAppend += "&";
                     }
-                    nvc[tKey] = HttpUtility.UrlDecode(nvc[tKey]);
                     nvc[tKey] = MqCenUtils.URLEncode(nvc[tKey]);
                     queryStringToAppend += tKey + "=" + nvc[tKey];
                 }

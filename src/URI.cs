@@ -81,8 +81,9 @@ namespace SolvoFen
 		}
 
 		/// <summary>
-		/// Values are returned as written, without URL decoding. The scan stops when the remaining
-		/// text has no '=' or starts with one.
+		/// Values are returned as written, without URL decoding. A field with no '=' is skipped, a
+		/// repeated name keeps its last value, and the scan stops when the remaining text has no
+		/// '=' or starts with one.
 		/// </summary>
 		public Hashtable GetArguments()
 		{
@@ -98,18 +99,17 @@ namespace SolvoFen
 				while (ev > 0)
 				{
 					key = arg.Substring(0,ev);
+					key = key.Substring(key.LastIndexOf(FieldDelimiter) + 1);
 					fd = arg.IndexOf(FieldDelimiter, ev +1);
 					if (fd != -1)
 					{
 						value = arg.Substring(ev+1, fd - ev - 1);
-						// Hashtable.Add throws on a repeated key, and nothing in this method
-						// catches it.
-						arguments.Add(key,value);
+						arguments[key] = value;
 					}
 					else
 					{
 						value = arg.Substring(ev+1);
-						arguments.Add(key,value);
+						arguments[key] = value;
 						break;
 					}
 					arg = arg.Substring(fd+1);
@@ -128,8 +128,8 @@ namespace SolvoFen
 		/// <returns>combined result ie uri1="http://www.google.com/" and uri2="search.aspx" -> "http://www.google.com/search.aspx"</returns>
 		public static string Combine(string uri1, string uri2)
 		{
-			uri1 = uri1.TrimEnd('/');
-			uri2 = uri2.TrimStart('/');
+			uri1 = (uri1 ?? "").TrimEnd('/');
+			uri2 = (uri2 ?? "").TrimStart('/');
 			return string.Format("{0}/{1}", uri1, uri2);
 		}
 		/// <summary>
@@ -223,8 +223,8 @@ namespace SolvoFen
 		}
 
 		/// <summary>
-		/// Each value is decoded and then encoded again, so a value that arrived already encoded is
-		/// not encoded twice. Keys are kept as parsed. A null argument throws.
+		/// Each value is decoded once by ParseQueryString and then encoded again, so a value that
+		/// arrived already encoded is not encoded twice. Keys are kept as parsed. A null argument throws.
 		/// </summary>
 		public void AddToQS(string queryStringToAppend)
 		{
@@ -237,7 +237,6 @@ namespace SolvoFen
 				foreach (string key in nvc.AllKeys)
 				{
 					if (queryStringToAppend.Length > 0) queryStringToAppend += "&";
-					nvc[key] = System.Web.HttpUtility.UrlDecode(nvc[key]);
 					nvc[key] = MqCenUtils.URLEncode(nvc[key]);
 					queryStringToAppend +=  key + "=" + nvc[key];
 				}

@@ -25,12 +25,12 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J19_PairWithoutEqualsStopsTheScanAndRepeatsThrow()
+        public void J19_FieldWithoutEqualsIsSkippedAndRepeatsKeepTheLast()
         {
             Hashtable args = new URI("h?a=1&flag&b=2").GetArguments();
             Assert.Equal("1", args["a"]);
-            Assert.False(args.ContainsKey("b"));
-            Assert.Throws<ArgumentException>(() => new MqUriHelper("h?a=1&a=2").GetArguments());
+            Assert.Equal("2", args["b"]);
+            Assert.Equal("2", new MqUriHelper("h?a=1&a=2").GetArguments()["a"]);
         }
 
         [Fact]
@@ -44,7 +44,9 @@ namespace SolvoFen.Tests
             var uri = new URI("http://x.com/p");
             uri.AddToQS("q=a%20b&r=c");
             uri.AddToQS("s=1");
-            Assert.Equal("?q=a+b&r=c&s=1", uri.Query);
+            uri.AddToQS("t=1%2B1");
+            Assert.Equal("?q=a+b&r=c&s=1&t=1%2b1", uri.Query);
+            Assert.Equal("/b", URI.Combine(null, "b"));
         }
 
         [Fact]
