@@ -215,36 +215,37 @@ namespace SolvoFen
 				// PushLevel, is never re-read from the registry.
 				if (CurrentLogLevel == 0)
 				{
-					RegistryKey registrySubKey = Registry.LocalMachine.OpenSubKey(REG_MQ, false);
-
-					string s = AppDomain.CurrentDomain.FriendlyName;
-
-					// remove application path
-					if (s.LastIndexOf("/") > 0)
+					using (RegistryKey registrySubKey = Registry.LocalMachine.OpenSubKey(REG_MQ, false))
 					{
-						// Only names with a slash after position 0 are trimmed, and such a name
-						// must contain a dash or Substring throws, which the catch logs.
-						s = s.Substring(s.LastIndexOf("/") + 1);
-						// this is based off executable name containing a dash on 
-						// e.g. VZRcvd-178, we want to ignore build #
-						s = s.Substring(0, s.IndexOf("-"));
-					}
+						string s = AppDomain.CurrentDomain.FriendlyName;
 
-					// A per-executable value such as EventLogLevel_vzrcvd wins over the shared
-					// EventLogLevel value; the value must be a DWORD or the cast throws.
-					object o = registrySubKey.GetValue("EventLogLevel_" + s.ToLower());
-					if (o != null)
-					{
-						CurrentLogLevel = (int)o;
-					}
-					else
-					{
-						o = registrySubKey.GetValue(REG_VALUE_LOG_LEVEL);
+						// remove application path
+						if (s.LastIndexOf("/") > 0)
+						{
+							// Only names with a slash after position 0 are trimmed, and such a name
+							// must contain a dash or Substring throws, which the catch logs.
+							s = s.Substring(s.LastIndexOf("/") + 1);
+							// this is based off executable name containing a dash on 
+							// e.g. VZRcvd-178, we want to ignore build #
+							s = s.Substring(0, s.IndexOf("-"));
+						}
+
+						// A per-executable value such as EventLogLevel_vzrcvd wins over the shared
+						// EventLogLevel value; the value must be a DWORD or the cast throws.
+						object o = registrySubKey.GetValue("EventLogLevel_" + s.ToLower());
 						if (o != null)
 						{
-							// If neither value exists the level stays 0, so the registry is read
-							// again on every later call.
 							CurrentLogLevel = (int)o;
+						}
+						else
+						{
+							o = registrySubKey.GetValue(REG_VALUE_LOG_LEVEL);
+							if (o != null)
+							{
+								// If neither value exists the level stays 0, so the registry is read
+								// again on every later call.
+								CurrentLogLevel = (int)o;
+							}
 						}
 					}
 				}
@@ -617,9 +618,10 @@ namespace SolvoFen
 				{
 					// Opened in append mode without the current-directory prefix, and closed after
 					// each entry so the file is not kept locked.
-					MqFileLog f = new MqFileLog(_fileLogName, false, true);
-					f.Log(message);
-					f.Dispose();
+					using (MqFileLog f = new MqFileLog(_fileLogName, false, true))
+					{
+						f.Log(message);
+					}
 				}
 			}
 			catch
@@ -632,8 +634,10 @@ namespace SolvoFen
 			try
 			{
 				// Needs write access to HKLM; on failure the cached level is left unchanged.
-				RegistryKey registrySubKey = Registry.LocalMachine.OpenSubKey(REG_MQ, true);
-				registrySubKey.SetValue(REG_VALUE_LOG_LEVEL, newLevel);
+				using (RegistryKey registrySubKey = Registry.LocalMachine.OpenSubKey(REG_MQ, true))
+				{
+					registrySubKey.SetValue(REG_VALUE_LOG_LEVEL, newLevel);
+				}
 				CurrentLogLevel = newLevel;
 			}
 			catch (Exception e)

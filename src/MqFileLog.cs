@@ -135,8 +135,8 @@ namespace SolvoFen
 				{
 					message += Environment.NewLine;
 				}
-				// convert line feeds without return also into full CRLF
-				message = message.Replace("\n", Environment.NewLine);
+				// convert every line feed, with or without a return before it, into one full new line
+				message = message.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
 				// Uses UTF-8 with a BOM, but GetBytes does not emit the preamble, so no BOM is
 				// written to the file.
 				Encoding e = new UTF8Encoding(true);

@@ -329,7 +329,7 @@ namespace SolvoFen
                     var backupPath = BRAVOVIOInstallationPaths.BackupFolder();
                     if (!String.IsNullOrWhiteSpace(backupPath))
                     {
-                        File.Move(destination, backupPath);
+                        File.Move(destination, Path.Combine(backupPath, Path.GetFileName(destination)));
                     }
                 }
 			}
@@ -756,7 +756,7 @@ namespace SolvoFen
 					{
                         filesProcessed++;
                         filesLeft = filesNumber - filesDeleted;
-                        if (fileToCheck.CreationTimeUtc < firstDayToDelete && filesLeft > maxFilesPerFolder)
+                        if (fileToCheck.CreationTime < firstDayToDelete && filesLeft > maxFilesPerFolder)
 						{
                             // Only the first 19 files of each pass are logged, to limit log
                             // volume.
@@ -807,11 +807,11 @@ namespace SolvoFen
 				// file, leaves the text empty, so nothing is written and the method returns false.
 				switch (srcEncoding.EncodingName)
 				{
-					case "UTF-16":
+					case "Unicode":
                         // Skips the 2-byte BOM so it does not reach the output text.
                         fileToWrite = Encoding.Unicode.GetString(fileContents, 2, fileContents.Length - 2);
 						break;
-					case "UTF-9":
+					case "Unicode (UTF-8)":
                         fileToWrite = Encoding.UTF8.GetString(fileContents, 3, fileContents.Length - 3);
 						break;
 					case "Western European (Windows)":
@@ -895,6 +895,9 @@ namespace SolvoFen
 
                 foreach (FileInfo logFileFound in di.EnumerateFiles(fileNamePrefix + "*." + fileExtension, SearchOption.TopDirectoryOnly))
                 {
+                    if (logFileFound.Name.Equals(excludeFile, StringComparison.CurrentCultureIgnoreCase))
+                        continue;
+
                     if (lastFileModified == null)
                     {
                         lastFileModified = logFileFound;
@@ -935,14 +938,16 @@ namespace SolvoFen
 		{
 			try
 			{
-				FileStream fs = new FileStream(fileFullPath, FileMode.Create, FileAccess.Write);
-				// Normalises bare line feeds to the platform newline before encoding.
-				contents = contents.Replace("\n", Environment.NewLine);
-			    byte[] info = new UTF8Encoding(true).GetBytes(contents);
+				using (FileStream fs = new FileStream(fileFullPath, FileMode.Create, FileAccess.Write))
+				{
+					// Normalises line feeds, with or without a return, to the platform newline before encoding.
+					contents = contents.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
+					byte[] info = new UTF8Encoding(true).GetBytes(contents);
 
-			    fs.Write(info, 0, info.Length);
-                fs.Flush();
-				fs.Close();
+					fs.Write(info, 0, info.Length);
+					fs.Flush();
+					fs.Close();
+				}
 
 				// The file is closed before Notepad opens it, so the editor sees the written
 				// content.

@@ -806,7 +806,7 @@ namespace SolvoFen
                         // files and a maximum of 10000, exactly 5 go. The oldest creation cutoff
                         // is applied first, but within a pass the enumeration order decides which
                         // files go.
-                        if (fiFile.CreationTimeUtc < dtIterator && iMaxNumFilesToDelete > maxFilesPerFolder)
+                        if (fiFile.CreationTime < dtIterator && iMaxNumFilesToDelete > maxFilesPerFolder)
                         {
                             // Logs only among the first 19 files enumerated in each pass, to keep
                             // the log bounded.
@@ -1000,15 +1000,16 @@ namespace SolvoFen
             try
             {
                 // FileMode.Create truncates an existing file.
-                FileStream stream = new FileStream(fileFullPath, FileMode.Create, FileAccess.Write);
+                using (FileStream stream = new FileStream(fileFullPath, FileMode.Create, FileAccess.Write))
+                {
+                    // "\n" and "\r\n" line ends both become the platform newline.
+                    contents = contents.Replace("\r\n", "\n").Replace("\n", System.Environment.NewLine);
 
-                // Expects bare "\n" line ends. On Windows, "a\r\nb" becomes "a\r\r\nb".
-                contents = contents.Replace("\n", System.Environment.NewLine);
-
-                Byte[] contentsBytes = new UTF8Encoding(true).GetBytes(contents);
-                stream.Write(contentsBytes, 0, contentsBytes.Length);
-                stream.Flush();
-                stream.Close();
+                    Byte[] contentsBytes = new UTF8Encoding(true).GetBytes(contents);
+                    stream.Write(contentsBytes, 0, contentsBytes.Length);
+                    stream.Flush();
+                    stream.Close();
+                }
 
                 VNProcess.Start("notepad.exe", fileFullPath);                
             }

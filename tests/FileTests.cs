@@ -244,8 +244,8 @@ namespace SolvoFen.Tests
             try
             {
                 string file = Path.Combine(NewFolder("open"), "note.txt");
-                MqFileUtils.CreateTextFileAndOpen("line1\nline2", file);
-                Assert.Equal("line1" + Environment.NewLine + "line2", File.ReadAllText(file, Encoding.UTF8));
+                MqFileUtils.CreateTextFileAndOpen("line1\nline2\r\nline3", file);
+                Assert.Equal("line1" + Environment.NewLine + "line2" + Environment.NewLine + "line3", File.ReadAllText(file, Encoding.UTF8));
                 for (int i = 0; i < 50 && !File.Exists(opened); i++)
                 {
                     Thread.Sleep(100);

@@ -122,9 +122,9 @@ namespace SolvoFen.Tests
             Assert.Equal(4, File.ReadAllLines(file).Length);
             using (var truncate = new MqFileLog(file, false, false, false))
             {
-                truncate.Log("only");
+                truncate.Log("only\r\nnext");
             }
-            Assert.Equal(new[] { "only" }, File.ReadAllLines(file));
+            Assert.Equal("only" + Environment.NewLine + "next" + Environment.NewLine, File.ReadAllText(file));
 
             var named = new MqFileLog(Path.Combine(NewFolder("filelog"), "named.log"), false);
             MqFileLogger.SetLog(7, named);
