@@ -82,7 +82,7 @@ namespace SolvoFen {
                 }
                 MqEventLog.LogInformation("CSV converted to datatable:" + csvFile);
             } catch (Exception ex) {
-                MqEventLog.LogError(MqException.Wrap(ex));
+                throw MqEventLog.LogError(MqException.Wrap(ex));
             }
             return dt;
         }
@@ -101,7 +101,7 @@ namespace SolvoFen {
                 //headers  
                 if (headerInFirstRow) {
                     for (int i = 0; i < dataTable.Columns.Count; i++) {// headers
-                        sw.Write(dataTable.Columns[i]);
+                        sw.Write(EscapeValue(dataTable.Columns[i].ColumnName));
                         if (i < dataTable.Columns.Count - 1) {
                             sw.Write(",");
                         }
@@ -165,9 +165,8 @@ namespace SolvoFen {
                 if (curr.Length > 0) {
                     MqEventLog.LogInformation("val=" + curr);
                     curr = curr.TrimStart(CSV_DELIM);
-                    if (curr.StartsWith(QUOTE_ESCAPE_DELIMITER) && curr.EndsWith(QUOTE_ESCAPE_DELIMITER)) {
-                        curr = curr.TrimStart('"');
-                        curr = curr.TrimEnd('"');
+                    if (curr.Length > 1 && curr.StartsWith(QUOTE_ESCAPE_DELIMITER) && curr.EndsWith(QUOTE_ESCAPE_DELIMITER)) {
+                        curr = curr.Substring(1, curr.Length - 2).Replace(QUOTE_ESCAPE_DELIMITER + QUOTE_ESCAPE_DELIMITER, QUOTE_ESCAPE_DELIMITER);
                     }
                 }
                 list.Add(curr);

@@ -137,12 +137,18 @@ namespace SolvoFen
             {
                 stream = new ADODB.StreamClass();
                 stream.Open(System.Reflection.Missing.Value, ADODB.ConnectModeEnum.adModeUnknown, ADODB.StreamOpenOptionsEnum.adOpenStreamUnspecified, null, null);
-                stream.WriteText(XMLRecordset, ADODB.StreamWriteEnum.adWriteChar);
-                stream.Position = 0;
-                // The whole XML text is written to the stream before it is rewound and parsed. The
-                // recordset's rows are loaded before the stream is closed.
-                xrs.Open(stream, System.Reflection.Missing.Value, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, 0);
-                stream.Close();
+                try
+                {
+                    stream.WriteText(XMLRecordset, ADODB.StreamWriteEnum.adWriteChar);
+                    stream.Position = 0;
+                    // The whole XML text is written to the stream before it is rewound and parsed. The
+                    // stream is closed once the recordset's rows are loaded, or when parsing fails.
+                    xrs.Open(stream, System.Reflection.Missing.Value, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, 0);
+                }
+                finally
+                {
+                    stream.Close();
+                }
 
                 return xrs;
             }
@@ -165,27 +171,32 @@ namespace SolvoFen
                 ADODB.Stream adoStream = new ADODB.StreamClass();
                 adoStream.Open(System.Reflection.Missing.Value, ADODB.ConnectModeEnum.adModeUnknown, ADODB.StreamOpenOptionsEnum.adOpenStreamUnspecified, connectionString, string.Empty);
 
-                //Only has effect when Stream object contains a Recordset. ADO return an error when TypeName is set and objects don't contain a Recordset.
-                adoStream.Type = ADODB.StreamTypeEnum.adTypeText;
-                // The file is read as US-ASCII, so any byte outside ASCII will not survive the
-                // read. This matches the entity-encoded text that XMLADOFileToDataSet decodes
-                // later.
-                adoStream.Charset = "us-ascii";
+                try
+                {
+                    //Only has effect when Stream object contains a Recordset. ADO return an error when TypeName is set and objects don't contain a Recordset.
+                    adoStream.Type = ADODB.StreamTypeEnum.adTypeText;
+                    // The file is read as US-ASCII, so any byte outside ASCII will not survive the
+                    // read. This matches the entity-encoded text that XMLADOFileToDataSet decodes
+                    // later.
+                    adoStream.Charset = "us-ascii";
 
-                adoStream.LoadFromFile(XMLFile);
+                    adoStream.LoadFromFile(XMLFile);
 
-                //open recordset using the stream
-                ADODB.Recordset rs = new ADODB.RecordsetClass();
-                rs.CursorLocation = ADODB.CursorLocationEnum.adUseClient;
-                rs.CursorType = ADODB.CursorTypeEnum.adOpenDynamic;
-                rs.LockType = ADODB.LockTypeEnum.adLockOptimistic;
-                rs.Open(adoStream, System.Reflection.Missing.Value, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
+                    //open recordset using the stream
+                    ADODB.Recordset rs = new ADODB.RecordsetClass();
+                    rs.CursorLocation = ADODB.CursorLocationEnum.adUseClient;
+                    rs.CursorType = ADODB.CursorTypeEnum.adOpenDynamic;
+                    rs.LockType = ADODB.LockTypeEnum.adLockOptimistic;
+                    rs.Open(adoStream, System.Reflection.Missing.Value, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
 
-                //Closing Stream will not close recordset
-                adoStream.Close();
-                adoStream = null;
-
-                return rs;
+                    return rs;
+                }
+                finally
+                {
+                    //Closing Stream will not close recordset
+                    adoStream.Close();
+                    adoStream = null;
+                }
             }
             catch (Exception ex)
             {
@@ -237,6 +248,7 @@ namespace SolvoFen
                 recordset.Save(adoStream, ADODB.PersistFormatEnum.adPersistXML);
 
                 ret = adoStream.ReadText(-1);
+                adoStream.Close();
             }
             return ret;
         }
@@ -267,10 +279,12 @@ namespace SolvoFen
                 {
                     foreach (DataColumn cl in dr.Table.Columns)
                     {
+                        if (dr.IsNull(cl))
+                            continue;
                         switch (encoding)
                         {
                             // Every cell is decoded according to the encoding the file was written
-                            // with. Null cells pass through IfNull first.
+                            // with. Null cells stay null.
                             case XML.Encoding.URI:
                                 dr[cl] = MqCenUtils.URLDecode(MqCenUtils.IfNull(dr[cl]));
                                 break;
