@@ -67,10 +67,9 @@ namespace SolvoFen
                         // Multiplying by 100 before dividing keeps the whole-number percentage: 50
                         // of 200 units free gives 25.
                         ret = (int)((freeSpace * 100) / d.TotalSize);
-                        // Integer division by 1048576 (1024 squared) floors the result before the
-                        // decimal conversion, so the "GB" value is whole mebibytes of free bytes,
-                        // not gigabytes.
-                        freeSpaceInGB = (decimal)(freeSpace / 1048576);
+                        // Integer division by 1024 cubed floors the result before the decimal
+                        // conversion, so the value is whole gigabytes of free bytes.
+                        freeSpaceInGB = (decimal)(freeSpace / (1024L * 1024 * 1024));
                         break;
                     }
                 }
@@ -89,10 +88,14 @@ namespace SolvoFen
             float ret = 0;
             try
             {
-                PerformanceCounter cpuCounter = new System.Diagnostics.PerformanceCounter("Processor", "% Processor Time", "_Total");
-                // A freshly created counter's first NextValue for this rate counter is normally 0,
-                // so this usually returns 0 rather than current load.
-                ret = cpuCounter.NextValue();
+                using (PerformanceCounter cpuCounter = new System.Diagnostics.PerformanceCounter("Processor", "% Processor Time", "_Total"))
+                {
+                    // A freshly created counter's first NextValue for this rate counter is 0, so
+                    // it only primes the counter and the value is read after a 500 ms sample.
+                    cpuCounter.NextValue();
+                    System.Threading.Thread.Sleep(500);
+                    ret = cpuCounter.NextValue();
+                }
             }
             catch (Exception ex)
             {
@@ -106,8 +109,10 @@ namespace SolvoFen
             float ret = 0;
             try
             {
-                PerformanceCounter cpuCounter = new System.Diagnostics.PerformanceCounter("Memory", "Available MBytes");
-                ret = cpuCounter.NextValue();
+                using (PerformanceCounter cpuCounter = new System.Diagnostics.PerformanceCounter("Memory", "Available MBytes"))
+                {
+                    ret = cpuCounter.NextValue();
+                }
             }
             catch (Exception ex)
             {

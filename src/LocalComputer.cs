@@ -90,10 +90,12 @@ namespace SolvoFen
             {
                 // A fresh rate counter's first NextValue only primes it, so the value is read
                 // after a 500 ms sample.
-                PerformanceCounter cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
-                cpuCounter.NextValue();
-                System.Threading.Thread.Sleep(500);
-                result = cpuCounter.NextValue();
+                using (PerformanceCounter cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total"))
+                {
+                    cpuCounter.NextValue();
+                    System.Threading.Thread.Sleep(500);
+                    result = cpuCounter.NextValue();
+                }
             }
             catch (Exception ex)
             {
@@ -108,8 +110,10 @@ namespace SolvoFen
 
             try
             {
-                PerformanceCounter ramCounter = new PerformanceCounter("Memory", "Available MBytes");
-                result = ramCounter.NextValue();
+                using (PerformanceCounter ramCounter = new PerformanceCounter("Memory", "Available MBytes"))
+                {
+                    result = ramCounter.NextValue();
+                }
             }
             catch (Exception ex)
             {

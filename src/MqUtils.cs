@@ -91,25 +91,26 @@ namespace SolvoFen
         {
             try
             {
-                PerformanceCounter cpuCounter = new PerformanceCounter();
-
-                cpuCounter.CategoryName = "Processor";
-                cpuCounter.CounterName = "% Processor Time";
-                cpuCounter.InstanceName = "_Total";
-                int i;
-                float sum = 0;
-
-                // The first NextValue only primes the counter and returns 0. The next three
-                // samples, each taken 200 ms after the one before, are averaged, so each call
-                // blocks for about 600 ms.
-                cpuCounter.NextValue();
-                for (i = 1; i <= 3; i++)
+                using (PerformanceCounter cpuCounter = new PerformanceCounter())
                 {
-                    Thread.Sleep(200);
-                    float val = cpuCounter.NextValue();
-                    sum += val;
-                }   
-                return sum / 3;
+                    cpuCounter.CategoryName = "Processor";
+                    cpuCounter.CounterName = "% Processor Time";
+                    cpuCounter.InstanceName = "_Total";
+                    int i;
+                    float sum = 0;
+
+                    // The first NextValue only primes the counter and returns 0. The next three
+                    // samples, each taken 200 ms after the one before, are averaged, so each call
+                    // blocks for about 600 ms.
+                    cpuCounter.NextValue();
+                    for (i = 1; i <= 3; i++)
+                    {
+                        Thread.Sleep(200);
+                        float val = cpuCounter.NextValue();
+                        sum += val;
+                    }   
+                    return sum / 3;
+                }
             }
             catch (Exception ex)
             {
@@ -135,14 +136,15 @@ namespace SolvoFen
 				// Opens the key read-only, in the registry view that matches the running process,
 				// so a 32-bit process reads the redirected 32-bit view. A null result means a
 				// missing key or value, or an error that was logged.
-				RegistryKey rk = Registry.LocalMachine.OpenSubKey(path);
+				using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(path))
+				{
+					// it is possible the above won't be able to find the key - e.g. if we do not have right to the key
+					object obj = null;
+					if (rk != null)
+						obj = rk.GetValue(keyName);
 
-				// it is possible the above won't be able to find the key - e.g. if we do not have right to the key
-				object obj = null;
-				if (rk != null)
-					obj = rk.GetValue(keyName);
-
-				return obj;
+					return obj;
+				}
 			} 
 			catch (Exception err) 
 			{

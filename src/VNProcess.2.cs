@@ -48,27 +48,37 @@ namespace SolvoFen
                     // only exit waiting is offered.
                     info.UseShellExecute = true;
 
-                    Process process = System.Diagnostics.Process.Start(info);
-                    if (process != null)
+                    using (Process process = System.Diagnostics.Process.Start(info))
                     {
-                        success = true;
-                        // The priority is set after start, so the process runs briefly at the
-                        // default priority first.
-                        process.PriorityClass = processPriority;
-                    }
-
-                    if (success & waitForExit)
-                    {
-                        //note: use WaitForExit but ReadToEnd causes questionable deadloks
-                        if (maxTimeToWait > 0)
+                        if (process != null)
                         {
-                            // A timeout in milliseconds; the process keeps running if it is not
-                            // finished.
-                            process.WaitForExit(maxTimeToWait);
+                            success = true;
+                            // The priority is set after start, so the process runs briefly at the
+                            // default priority first. If that fails, the error is logged and the wait
+                            // below still runs.
+                            try
+                            {
+                                process.PriorityClass = processPriority;
+                            }
+                            catch (Exception ex)
+                            {
+                                MqEventLog.LogError(ex);
+                            }
                         }
-                        else
+
+                        if (success & waitForExit)
                         {
-                            process.WaitForExit();
+                            //note: use WaitForExit but ReadToEnd causes questionable deadloks
+                            if (maxTimeToWait > 0)
+                            {
+                                // A timeout in milliseconds; the process keeps running if it is not
+                                // finished.
+                                process.WaitForExit(maxTimeToWait);
+                            }
+                            else
+                            {
+                                process.WaitForExit();
+                            }
                         }
                     }
                 }
@@ -110,35 +120,42 @@ namespace SolvoFen
                     MqEventLog.LogInformation("Found " + processlist.Length + " processes with name:" + processNameToMatch, MqEventLog.EventLogLevel.Debug);
                     foreach (Process p in processlist)
                     {
-                        // The calling process is skipped so it never finds itself.
-                        if (p.Id != currProcess.Id)
+                        try
                         {
-                            MqEventLog.LogInformation("Another running process found with id: " + p.Id + ". Trying to match Exe Name:" + fileNameToMatch, MqEventLog.EventLogLevel.Debug);
-                            if (!p.HasExited)
+                            // The calling process is skipped so it never finds itself.
+                            if (p.Id != currProcess.Id)
                             {
-                                // MainModule can throw for processes of another bitness or with
-                                // higher rights; the catch then ends the whole search with null.
-                                if (p.MainModule != null)
+                                MqEventLog.LogInformation("Another running process found with id: " + p.Id + ". Trying to match Exe Name:" + fileNameToMatch, MqEventLog.EventLogLevel.Debug);
+                                if (!p.HasExited)
                                 {
-                                    MqEventLog.LogInformation("Another running process found: " + p.MainModule.FileName + ". Trying to match Exe Name:" + fileNameToMatch, MqEventLog.EventLogLevel.Debug);
-                                    // An ordinal, case-sensitive path match, so a differently
-                                    // cased path to the same file does not match.
-                                    if (p.MainModule.FileName == fileNameToMatch)
+                                    // MainModule can throw for processes of another bitness or with
+                                    // higher rights; such a process is logged and skipped.
+                                    if (p.MainModule != null)
                                     {
-                                        if (!matchArguments)
+                                        MqEventLog.LogInformation("Another running process found: " + p.MainModule.FileName + ". Trying to match Exe Name:" + fileNameToMatch, MqEventLog.EventLogLevel.Debug);
+                                        // An ordinal path match that ignores letter case, so a differently
+                                        // cased path to the same file matches.
+                                        if (string.Equals(p.MainModule.FileName, fileNameToMatch, StringComparison.OrdinalIgnoreCase))
                                         {
-                                            return p;
-                                        }
-                                        else
-                                        {
-                                            if (IsSameCommandLine(p.Id, fileNameToMatch, argumentsToMatch))
+                                            if (!matchArguments)
                                             {
                                                 return p;
+                                            }
+                                            else
+                                            {
+                                                if (IsSameCommandLine(p.Id, fileNameToMatch, argumentsToMatch))
+                                                {
+                                                    return p;
+                                                }
                                             }
                                         }
                                     }
                                 }
                             }
+                        }
+                        catch (Exception e)
+                        {
+                            MqEventLog.LogError(e);
                         }
                     }
                 }
@@ -190,14 +207,16 @@ namespace SolvoFen
                 // One WMI query per call, which is slow, so this is used only after name and path
                 // already match.
                 var uQuery = string.Format("select CommandLine from Win32_Process where ProcessId={0}", processID);
-                var searcher = new ManagementObjectSearcher(uQuery);
-                var moc = searcher.Get();
-                foreach (var o in moc)
+                using (var searcher = new ManagementObjectSearcher(uQuery))
+                using (var moc = searcher.Get())
                 {
-                    var mo = (ManagementObject)o;
-                    // Only the first row is read; a process ID matches one row at most.
-                    sCommandLine = MqCenUtils.IfNull(mo["CommandLine"]);
-                    break;
+                    foreach (var o in moc)
+                    {
+                        var mo = (ManagementObject)o;
+                        // Only the first row is read; a process ID matches one row at most.
+                        sCommandLine = MqCenUtils.IfNull(mo["CommandLine"]);
+                        break;
+                    }
                 }
             }
             catch (Exception ex)
@@ -222,14 +241,21 @@ namespace SolvoFen
                     MqEventLog.LogInformation("Found " + processlist.Length + " processes with name:" + processNameToMatch, MqEventLog.EventLogLevel.Debug);
                     foreach (Process p in processlist)
                     {
-                        if (!p.HasExited)
+                        try
                         {
-                            if (p.MainModule.FileName == fileNameToMatch)
+                            if (!p.HasExited)
                             {
-                                var cmdLine = GetRunningProcessCommandLine(p.Id);
-                                // Keyed by process ID, so no key repeats.
-                                dictProcesses.Add(p.Id, cmdLine);
+                                if (string.Equals(p.MainModule.FileName, fileNameToMatch, StringComparison.OrdinalIgnoreCase))
+                                {
+                                    var cmdLine = GetRunningProcessCommandLine(p.Id);
+                                    // Keyed by process ID, so no key repeats.
+                                    dictProcesses.Add(p.Id, cmdLine);
+                                }
                             }
+                        }
+                        catch (Exception e)
+                        {
+                            MqEventLog.LogError(e);
                         }
                     }
                 }

@@ -63,26 +63,35 @@ namespace SolvoFen
 						UseShellExecute = true
 					};
 					psi.CreateNoWindow = true;
-					var process = Process.Start(psi);
-					if (process != null)
+					using (var process = Process.Start(psi))
 					{
-						bPassChecks = true;
-						// If this throws, for example because the process has already ended, the
-						// wait below is skipped and true is still returned.
-						process.PriorityClass = processPriority;
-					}
-					
-					if (bPassChecks && waitForExit)
-					{
-						// A value of zero or less waits with no limit. When a timed wait expires,
-						// the process is left running.
-						if (maxTimeToWait > 0)
+						if (process != null)
 						{
-							process.WaitForExit(maxTimeToWait);
+							bPassChecks = true;
+							// If this throws, for example because the process has already ended, the
+							// error is logged and the wait below still runs.
+							try
+							{
+								process.PriorityClass = processPriority;
+							}
+							catch (Exception ex)
+							{
+								MqEventLog.LogError(ex);
+							}
 						}
-						else
+					
+						if (bPassChecks && waitForExit)
 						{
-							process.WaitForExit();
+							// A value of zero or less waits with no limit. When a timed wait expires,
+							// the process is left running.
+							if (maxTimeToWait > 0)
+							{
+								process.WaitForExit(maxTimeToWait);
+							}
+							else
+							{
+								process.WaitForExit();
+							}
 						}
 					}
 				}
@@ -122,9 +131,8 @@ namespace SolvoFen
             {
                 if (fileNameToMatch != "")
                 {
-                    // Candidates are found by bare name. The full path must then match exactly
-                    // with ==, so a path that differs only in letter case counts as a different
-                    // program.
+                    // Candidates are found by bare name. The full path must then match, ignoring
+                    // letter case. A process that cannot be inspected is logged and skipped.
                     string processExeName = System.IO.Path.GetFileNameWithoutExtension(fileNameToMatch);
 
                     var currentProc = Process.GetCurrentProcess();
@@ -133,29 +141,36 @@ namespace SolvoFen
                     MqEventLog.LogInformation("Found " + processes.Length + " processes with name:" + processExeName, MqEventLog.EventLogLevel.Debug);
                     foreach (Process proc in processes)
                     {
-                        // Verify it is not the current process - there is no way we can determine this one is the
-                        // same process have procId (and not command line).
-                        if (proc.Id != currentProc.Id)
+                        try
                         {
-                            MqEventLog.LogInformation("Another running process found with id: " + proc.Id + ". Trying to match Exe Name:" + fileNameToMatch, MqEventLog.EventLogLevel.Debug);
-                            // it can happen that process exits after the above tests - so re-test again after .HasExited test
-                            if (!proc.HasExited && proc.MainModule != null)
+                            // Verify it is not the current process - there is no way we can determine this one is the
+                            // same process have procId (and not command line).
+                            if (proc.Id != currentProc.Id)
                             {
-
-                                // Then make sure that the process exe and command line is precisely the same as the one we
-                                // are trying to run.
-                                MqEventLog.LogInformation("Another running process found: " + proc.MainModule.FileName + ". Trying to match Exe Name:" + fileNameToMatch, MqEventLog.EventLogLevel.Debug);
-                                if (proc.MainModule.FileName == fileNameToMatch)
+                                MqEventLog.LogInformation("Another running process found with id: " + proc.Id + ". Trying to match Exe Name:" + fileNameToMatch, MqEventLog.EventLogLevel.Debug);
+                                // it can happen that process exits after the above tests - so re-test again after .HasExited test
+                                if (!proc.HasExited && proc.MainModule != null)
                                 {
-                                    if(!matchArguments)
-                                        return proc;
-                                    else
+
+                                    // Then make sure that the process exe and command line is precisely the same as the one we
+                                    // are trying to run.
+                                    MqEventLog.LogInformation("Another running process found: " + proc.MainModule.FileName + ". Trying to match Exe Name:" + fileNameToMatch, MqEventLog.EventLogLevel.Debug);
+                                    if (string.Equals(proc.MainModule.FileName, fileNameToMatch, StringComparison.OrdinalIgnoreCase))
                                     {
-                                        if (HasSameCommandLineArguments(proc.Id, argumentsToMatch))
+                                        if(!matchArguments)
                                             return proc;
+                                        else
+                                        {
+                                            if (HasSameCommandLineArguments(proc.Id, argumentsToMatch))
+                                                return proc;
+                                        }
                                     }
                                 }
                             }
+                        }
+                        catch (Exception ex)
+                        {
+                            MqEventLog.LogError(ex);
                         }
                     }
                 }
@@ -229,13 +244,15 @@ namespace SolvoFen
             {
 				// Run a WMI query on the WMI object to get the Processs using the selected procID
                 string wmiQuery = String.Format("select CommandLine from Win32_Process where ProcessId={0}", processID);
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
-                ManagementObjectCollection retObjectCollection = searcher.Get();
-                foreach (ManagementObject retObject in retObjectCollection)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery))
+                using (ManagementObjectCollection retObjectCollection = searcher.Get())
                 {
-                    commandLine = MqCenUtils.IfNull(retObject["CommandLine"]);
-                    // We are just going to use the first ...
-                    break;
+                    foreach (ManagementObject retObject in retObjectCollection)
+                    {
+                        commandLine = MqCenUtils.IfNull(retObject["CommandLine"]);
+                        // We are just going to use the first ...
+                        break;
+                    }
                 }
             }
 			catch (Exception ex) { MqEventLog.LogError(ex); }
@@ -296,33 +313,37 @@ namespace SolvoFen
 		public Scripting.Dictionary GetProcesses(string fileNameToMatch)
 		{
 			// Maps each PID to its command line in a COM dictionary for script callers. Unlike
-			// FindSameProcessRunningInstance, this includes the current process. An error on any
-			// process ends the loop, and only the entries added so far are returned.
+			// FindSameProcessRunningInstance, this includes the current process. A process that
+			// cannot be inspected is logged and skipped.
 			Scripting.Dictionary processList = new Scripting.Dictionary();
 
 			try
 			{
 				if (fileNameToMatch != "")
 				{
-					// The name lookup ignores the extension. The full path must then match
-					// exactly, including letter case.
+					// The name lookup ignores the extension. The full path must then match,
+					// ignoring letter case.
 					string processOrExeName = System.IO.Path.GetFileNameWithoutExtension(fileNameToMatch);          
 
 					Process[] processes = Process.GetProcessesByName(processOrExeName);
 					MqEventLog.LogInformation("Found " + processes.Length + " processes with name:" + processOrExeName, MqEventLog.EventLogLevel.Debug);
 					foreach (Process proc in processes)
 					{
-						// Check if they are the same module name (if the procName matches)
-						if (!proc.HasExited && proc.MainModule.FileName == fileNameToMatch)
+						try
 						{
-							string commandLine = GetRunningProcessCommandLine(proc.Id);
+							// Check if they are the same module name (if the procName matches)
+							if (!proc.HasExited && string.Equals(proc.MainModule.FileName, fileNameToMatch, StringComparison.OrdinalIgnoreCase))
+							{
+								string commandLine = GetRunningProcessCommandLine(proc.Id);
 
-							// Commnad line can be empty string but if the procName (the exe name) matches - that's
-							// good enough
-							object key = proc.Id;
-							object item = commandLine;
-							processList.Add(ref key, ref item);
+								// Commnad line can be empty string but if the procName (the exe name) matches - that's
+								// good enough
+								object key = proc.Id;
+								object item = commandLine;
+								processList.Add(ref key, ref item);
+							}
 						}
+						catch (Exception ex) { MqEventLog.LogError(ex); }
 					}
 				}
 			}

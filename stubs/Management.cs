@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string _query;
 
@@ -40,9 +40,13 @@ namespace System.Management
             }
             return new ManagementObjectCollection(objects);
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -54,6 +58,10 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return _objects.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 
