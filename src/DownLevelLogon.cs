@@ -20,7 +20,7 @@ namespace SolvoFen {
                 LogonName = arrDownLevel[0].Trim();
             }
             int index = LogonName.IndexOf(DISPLAY_NAME_DIVIDER);
-            if (index > 1) {
+            if (index > 0) {
                 LogonName = LogonName.Substring(0, index);
             }
         }

@@ -56,13 +56,15 @@ namespace SolvoFen
             bool Profiler = false;
             try
             {
-                Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Pelsavik");
-                // A missing key or value throws, which is logged, and profiling stays off.
-                int sRegEventLogLevel = int.Parse(Key.GetValue("EventLogLevel").ToString());
-                //if EventLogLevel=16 or higher, PROFILING is on
-                if (sRegEventLogLevel > 0)
-                    if (sRegEventLogLevel >= 16)
-                        Profiler = true;
+                using (Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Pelsavik"))
+                {
+                    // A missing key or value throws, which is logged, and profiling stays off.
+                    int sRegEventLogLevel = int.Parse(Key.GetValue("EventLogLevel").ToString());
+                    //if EventLogLevel=16 or higher, PROFILING is on
+                    if (sRegEventLogLevel > 0)
+                        if (sRegEventLogLevel >= 16)
+                            Profiler = true;
+                }
             }
             catch (Exception Ex)
             {

@@ -48,23 +48,25 @@ namespace SolvoFen
 			try
 			{
 				// Read the event log level from the registry
-				RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"Software\Pelsavik", false);
-				int nLevel = int.Parse(regKey.GetValue("EventLogLevel").ToString());
-				if (nLevel > 0)
+				using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"Software\Pelsavik", false))
 				{
-					if (nLevel >= 32)
+					int nLevel = int.Parse(regKey.GetValue("EventLogLevel").ToString());
+					if (nLevel > 0)
 					{
-						bIsProfilerOn = true;
-					}
-					else
-					{
-						// For non IF machines - we need to see if the registry is on
-						object obj = regKey.GetValue("ProfilerOn");
-						if (obj != null)
+						if (nLevel >= 32)
 						{
-							nLevel = int.Parse(obj.ToString());
-							if (nLevel > 0)
-								bIsProfilerOn = true;
+							bIsProfilerOn = true;
+						}
+						else
+						{
+							// For non IF machines - we need to see if the registry is on
+							object obj = regKey.GetValue("ProfilerOn");
+							if (obj != null)
+							{
+								nLevel = int.Parse(obj.ToString());
+								if (nLevel > 0)
+									bIsProfilerOn = true;
+							}
 						}
 					}
 				}

@@ -116,20 +116,22 @@ namespace SolvoFen
                 tasks = new List<string>();
             }
             var filterTasks = new List<string>();
-            var taskKnown = new TaskService();
-            var allTasks = GetAllTasks(taskKnown);
-            foreach (var task in allTasks)
+            using (var taskKnown = new TaskService())
             {
-                //Check If is known on the tasks list
-                if (!tasks.Exists((t) => { return t.Equals(task.Name); }))
+                var allTasks = GetAllTasks(taskKnown);
+                foreach (var task in allTasks)
                 {
-                    var execActions = task.Definition?.Actions?.OfType<ExecAction>() ?? Enumerable.Empty<ExecAction>();
-                    foreach (var execAction in execActions)
+                    //Check If is known on the tasks list
+                    if (!tasks.Exists((t) => { return t.Equals(task.Name); }))
                     {
-                        if (ActionRunsUnderFolder(execAction, folder))
+                        var execActions = task.Definition?.Actions?.OfType<ExecAction>() ?? Enumerable.Empty<ExecAction>();
+                        foreach (var execAction in execActions)
                         {
-                            filterTasks.Add(task.Name);
-                            break;
+                            if (ActionRunsUnderFolder(execAction, folder))
+                            {
+                                filterTasks.Add(task.Name);
+                                break;
+                            }
                         }
                     }
                 }

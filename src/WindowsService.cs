@@ -91,20 +91,22 @@ namespace SolvoFen
                 if (canStart)
                 {
                     MqEventLog.LogInformation("Starting service " + serviceName, MqEventLog.EventLogLevel.Debug);
-                    ServiceController sc = new ServiceController(serviceName);
-                    // Only a fully Stopped service is started. A service in a pending state is
-                    // left alone and counts as success only if it is already Running.
-                    if (sc.Status.Equals(ServiceControllerStatus.Stopped))
+                    using (ServiceController sc = new ServiceController(serviceName))
                     {
-                        sc.Start();
-                        // WaitForStatus throws on timeout. That is caught below, so the method
-                        // returns false.
-                        sc.WaitForStatus(ServiceControllerStatus.Running, wait);
-                    }
+                        // Only a fully Stopped service is started. A service in a pending state is
+                        // left alone and counts as success only if it is already Running.
+                        if (sc.Status.Equals(ServiceControllerStatus.Stopped))
+                        {
+                            sc.Start();
+                            // WaitForStatus throws on timeout. That is caught below, so the method
+                            // returns false.
+                            sc.WaitForStatus(ServiceControllerStatus.Running, wait);
+                        }
 
-                    if (sc.Status.Equals(ServiceControllerStatus.Running))
-                    {
-                        blnIsSuccessfull = true;
+                        if (sc.Status.Equals(ServiceControllerStatus.Running))
+                        {
+                            blnIsSuccessfull = true;
+                        }
                     }
                 }
             }
@@ -141,18 +143,20 @@ namespace SolvoFen
                 if (canStop)
                 {
                     MqEventLog.LogInformation("Stopping service " + serviceName, MqEventLog.EventLogLevel.Debug);
-                    ServiceController sc = new ServiceController(serviceName);
-                    // Only a Running service is stopped. Paused or pending states are left alone
-                    // and return false.
-                    if (sc.Status.Equals(ServiceControllerStatus.Running))
+                    using (ServiceController sc = new ServiceController(serviceName))
                     {
-                        sc.Stop();
-                        sc.WaitForStatus(ServiceControllerStatus.Stopped, wait);
-                    }
+                        // Only a Running service is stopped. Paused or pending states are left alone
+                        // and return false.
+                        if (sc.Status.Equals(ServiceControllerStatus.Running))
+                        {
+                            sc.Stop();
+                            sc.WaitForStatus(ServiceControllerStatus.Stopped, wait);
+                        }
 
-                    if (sc.Status.Equals(ServiceControllerStatus.Stopped))
-                    {
-                        blnIsSuccessfull = true;
+                        if (sc.Status.Equals(ServiceControllerStatus.Stopped))
+                        {
+                            blnIsSuccessfull = true;
+                        }
                     }
                 }
             }

@@ -19,7 +19,7 @@ namespace System.ServiceProcess
         Paused = 7
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private static readonly Dictionary<string, ServiceControllerStatus> _states = new Dictionary<string, ServiceControllerStatus>(StringComparer.OrdinalIgnoreCase);
 
@@ -90,6 +90,10 @@ namespace System.ServiceProcess
             {
                 _states[_serviceName] = to;
             }
+        }
+
+        public void Dispose()
+        {
         }
     }
 }
