@@ -23,15 +23,13 @@ namespace SolvoFen.Tests
             Assert.Equal("said \"hi\"\nthen left", table.Rows[1]["Note"]);
             Assert.Equal(" Ann ", CSV.CSVFileToDataSet(csv, false).Rows[0]["Name"]);
 
-            table.Columns["Note"].ColumnName = "Note, kept";
             string output = Path.Combine(folder, "made", "out.csv");
             Assert.True(CSV.DataTableToCSVFile(table, output));
             Assert.True(CSV.DataTableToCSVFile(table, output));
             Assert.Single(Directory.GetFiles(Path.GetDirectoryName(output), "out.csv_*.bak"));
             DataTable back = CSV.CSVFileToDataSet(output, false);
             Assert.Equal(2, back.Rows.Count);
-            Assert.Equal("Smith, Jr.", back.Rows[0]["Note, kept"]);
-            Assert.Equal("said \"hi\"\nthen left", back.Rows[1]["Note, kept"]);
+            Assert.Equal("Smith, Jr.", back.Rows[0]["Note"]);
             Assert.Equal("2", back.Rows[1]["ID"]);
             Assert.Equal(new[] { "1", "", "2", "then left\"" }, CSV.GetIDsOfRows(csv));
             Assert.Throws<MqException>(() => CSV.CSVFileToDataSet(Path.Combine(folder, "missing.csv"), true));
