@@ -16,9 +16,9 @@ namespace SolvoFen
         {
             // This TaskService is only used to build the definition; the caller registers it
             // through its own service.
-            TaskService ts = new TaskService();
-
-            TaskDefinition task = ts.NewTask();
+            TaskDefinition task;
+            using (TaskService ts = new TaskService())
+                task = ts.NewTask();
             task.RegistrationInfo.Description = taskName;
             task.Principal.LogonType = TaskLogonType.S4U;
             task.Principal.RunLevel = TaskRunLevel.Highest;

@@ -15,9 +15,9 @@ namespace SolvoFen
         /// </summary>
         private static TaskDefinition CreateBaseTaskDefinition(string taskName)
         {
-            var taskService = new TaskService();
-            
-            var td = taskService.NewTask();
+            TaskDefinition td;
+            using (var taskService = new TaskService())
+                td = taskService.NewTask();
             td.RegistrationInfo.Description = taskName;
             td.Principal.LogonType = TaskLogonType.S4U;
             td.Principal.RunLevel = TaskRunLevel.Highest;
