@@ -10,7 +10,7 @@ namespace SolvoFen.Tests
     public class CsvIpTidyTests : HostTest
     {
         [Fact]
-        public void J37_CsvFileToDataTableAndBack()
+        public void CsvFileToDataTableAndBack()
         {
             string folder = NewFolder("csv");
             string csv = Path.Combine(folder, "in.csv");
@@ -36,7 +36,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J37_EscapeAndSplitValues()
+        public void EscapeAndSplitValues()
         {
             Assert.Equal("plain", CSV.EscapeValue("plain"));
             Assert.Equal("\"a,b\"", CSV.EscapeValue("a,b"));
@@ -47,7 +47,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J25_IpRangeFilter()
+        public void IpRangeFilter()
         {
             var range = new IPRange("10.0.0.1-10.0.0.20; 192.168.1.0/24;172.16.5.5;not-a-range;");
             Assert.True(range.IsInRange("10.0.0.1"));
@@ -65,7 +65,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J40_CleanHtml()
+        public void CleanHtml()
         {
             string cleaned = MqHTMLTidy.CleanHTML("<title>T</title><p>one<p>two <b>bold</i>");
             Assert.StartsWith("<!DOCTYPE html>", cleaned);

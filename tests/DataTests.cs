@@ -56,7 +56,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J21_StringComponentEncodingAndEncryption()
+        public void StringComponentEncodingAndEncryption()
         {
             Assert.Equal("a+b%26c", MqCenUtils.URLEncode("a b&c"));
             Assert.Equal("a b&c", MqCenUtils.URLDecode("a+b%26c"));
@@ -71,7 +71,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J38_DataSetToXml()
+        public void DataSetToXml()
         {
             var ds = new DataSet();
             DataTable table = ds.Tables.Add("t");
@@ -95,7 +95,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J39_AdoRecordsetsAsXml()
+        public void AdoRecordsetsAsXml()
         {
             var xml = new XML();
             ADODB.Recordset rs = xml.XMLStringToRecordset(ADO_XML);
@@ -127,7 +127,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J41_RecordsetFieldHelpers()
+        public void RecordsetFieldHelpers()
         {
             ADODB.Connection connection = NewDatabase(out _);
             ADODB.Recordset rs = connection.Execute("SELECT * FROM items ORDER BY id");
@@ -163,7 +163,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J42_NewIdsAndConnections()
+        public void NewIdsAndConnections()
         {
             ADODB.Connection connection = NewDatabase(out string connectionString);
             Assert.Equal(8, MqCenUtils.GetNewID(connection, "items", "id"));
@@ -196,7 +196,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J43_SqlConditionText()
+        public void SqlConditionText()
         {
             const int adVarWChar = 202, adInteger = 3, adDBTimeStamp = 135, jet = 1, sqlServer = 2;
             Assert.Equal("'O''Brien'", MqCenUtils.FormatValue("O'Brien", adVarWChar, sqlServer, false));
@@ -212,7 +212,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J44_Dictionaries()
+        public void Dictionaries()
         {
             var dictionary = new Scripting.Dictionary();
             foreach (var row in new[] { new Row { Name = "a b", Value = 1 }, new Row { Name = "c", Value = 22 } })
@@ -240,7 +240,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J45_HostApplicationLookups()
+        public void HostApplicationLookups()
         {
             var project = new MqCenX20.CMqProject();
             project.Fields.Add(new MqDBTools404.CMqField { FieldID = 4, Name = "Name", DataViewID = 2, IsMain = false, DataStoreType = MqDBTools404.cenDataStoreType.cenUsers });

@@ -25,7 +25,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J29_CopyAFolderConditionally()
+        public void CopyAFolderConditionally()
         {
             DateTime now = DateTime.UtcNow.AddMinutes(-1);
             string source = NewFolder("copy-src");
@@ -63,7 +63,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J29_MissingSourceOrDirectoryInTheWayFails()
+        public void MissingSourceOrDirectoryInTheWayFails()
         {
             var utils = new MqFileUtils();
             Assert.False(utils.ConditionallyCopyFolder(Path.Combine(Root, "no-such-source"), NewFolder("copy-none")));
@@ -76,7 +76,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J30_BackUpFiles()
+        public void BackUpFiles()
         {
             string folder = NewFolder("backup");
             string one = Write(folder, "data.xml", "1");
@@ -104,7 +104,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J31_MoveAndDeleteFiles()
+        public void MoveAndDeleteFiles()
         {
             string source = NewFolder("move-src");
             string target = NewFolder("move-tgt");
@@ -143,7 +143,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J32_FileNames()
+        public void FileNames()
         {
             Assert.Equal("a_b_c_.txt", MqFileUtils.GetValidFileName("a:b?c&.txt"));
             string folder = NewFolder("names");
@@ -170,13 +170,13 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J32_ShortenGivesUpWhenTheSuffixIsLongerThanTheName()
+        public void ShortenGivesUpWhenTheSuffixIsLongerThanTheName()
         {
             Assert.Equal("Abcdef.txt", MqUtils.ShortenFilenameToCharLimit(7, "Abcdef.txt", new ArrayList { "Ab.txt" }));
         }
 
         [Fact]
-        public void J33_PruneAFolder()
+        public void PruneAFolder()
         {
             string folder = NewFolder("prune");
             for (int i = 0; i < 6; i++)
@@ -205,7 +205,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J34_ReEncodeAFile()
+        public void ReEncodeAFile()
         {
             string folder = NewFolder("encoding");
             string utf16 = Path.Combine(folder, "u16.txt");
@@ -232,7 +232,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J35_WriteATextFileAndOpenIt()
+        public void WriteATextFileAndOpenIt()
         {
             string bin = NewFolder("bin");
             string opened = Path.Combine(bin, "opened.txt");

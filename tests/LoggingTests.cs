@@ -37,7 +37,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J47_EventLogLevelsAndMasks()
+        public void EventLogLevelsAndMasks()
         {
             SetRegistry(REG_MQ, "EventLogLevel", (int)(MqEventLog.EventLogLevel.Warnings | MqEventLog.EventLogLevel.NormalHighlights));
             Assert.Equal(24, MqEventLog.GetEventLogLevel());
@@ -66,7 +66,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J47_LongEntriesAreSplitIntoNumberedParts()
+        public void LongEntriesAreSplitIntoNumberedParts()
         {
             string marker = Guid.NewGuid().ToString("N");
             MqEventLog.LogError(marker + new string('x', 20000));
@@ -76,7 +76,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J47_DailyLogFileAndSources()
+        public void DailyLogFileAndSources()
         {
             string logFile = Path.Combine(ServerFolder, "logs", "VZ" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
             Directory.CreateDirectory(Path.GetDirectoryName(logFile));
@@ -98,7 +98,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J48_FileLogs()
+        public void FileLogs()
         {
             string file = Path.Combine(NewFolder("filelog"), "run.log");
             using (var log = new MqFileLog(file, false, false, false))
@@ -137,7 +137,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J49_InMemoryRequestLog()
+        public void InMemoryRequestLog()
         {
             ILogger logger = new BaseLogger { CurrentLogLevel = (int)MqEventLog.EventLogLevel.NormalHighlights };
             logger.LogInformation("always");
@@ -154,7 +154,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J50_ProfilerReport()
+        public void ProfilerReport()
         {
             Assert.False(Profiler.IsProfilerOn());
             SetRegistry(REG_MQ, "EventLogLevel", 1);
@@ -184,7 +184,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J46_AttachmentLists()
+        public void AttachmentLists()
         {
             string folder = NewFolder("attachments");
             string a = Path.Combine(folder, "a.txt");

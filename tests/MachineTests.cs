@@ -11,7 +11,7 @@ namespace SolvoFen.Tests
     public class MachineTests : HostTest
     {
         [Fact]
-        public void J51_RegistryValuesAndInstallFolders()
+        public void RegistryValuesAndInstallFolders()
         {
             Assert.Equal(ServerFolder, MqUtils.GetRegistryValue(@"SOFTWARE\PelsaVik\CensusWeb", "CensusPath"));
             Assert.Null(MqUtils.GetRegistryValue(@"SOFTWARE\PelsaVik\CensusWeb", "NoSuchValue"));
@@ -37,7 +37,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J52_MachineFigures()
+        public void MachineFigures()
         {
             string address = LocalComputer.IPAddress();
             if (address != "")

@@ -18,7 +18,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J1_QuoteAndBracketValues()
+        public void QuoteAndBracketValues()
         {
             Assert.Equal("[a]", VNString.Bracket(" [a] "));
             Assert.Equal("[b c]", VNString.Bracket("b c"));
@@ -35,7 +35,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J2_TrimCutAndCompareText()
+        public void TrimCutAndCompareText()
         {
             Assert.Equal("middle", VNString.Trim("--middle--", "--"));
             Assert.Equal("b--", VNString.TrimStart("--b--", "--"));
@@ -57,7 +57,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J2_ReplaceRejectsEmptyOldValueButNotEmptyText()
+        public void ReplaceRejectsEmptyOldValueButNotEmptyText()
         {
             Assert.Equal("", VNString.Replace("", null, "x", StringComparison.Ordinal));
             Assert.Throws<ArgumentNullException>(() => VNString.Replace(null, "a", "b", StringComparison.Ordinal));
@@ -65,7 +65,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J3_EncodeForXmlAndPropertyStrings()
+        public void EncodeForXmlAndPropertyStrings()
         {
             Assert.Equal("a &amp; &lt;b&gt; &quot;c&quot; &#39;d&#39;", VNString.XMLAttributeEncode("a & <b> \"c\" 'd'"));
             Assert.Equal("&amp;&amp;lt;b&amp;gt;", VNString.EncodeXMLValueForDataGrid("&<b>"));
@@ -77,7 +77,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J4_Base64Utf8AndJson()
+        public void Base64Utf8AndJson()
         {
             Assert.Equal("w6l0w6k=", VNString.Base64Encode("été"));
             Assert.Equal("été", VNString.Base64Decode("w6l0w6k"));
@@ -92,14 +92,14 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J5_PercentEncoding()
+        public void PercentEncoding()
         {
             Assert.Equal("%41%42%20", MqHexDecode.Encode("AB "));
             Assert.Equal("Ab c", MqHexDecode.Decode("%41b%20c"));
         }
 
         [Fact]
-        public void J6_NullSafeConversions()
+        public void NullSafeConversions()
         {
             Assert.Equal("", MqCenUtils.IfNull((object)DBNull.Value));
             Assert.Equal("12", MqCenUtils.IfNull((object)12));
@@ -122,7 +122,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J6_IfNullDateFallsBackThroughTheCultures()
+        public void IfNullDateFallsBackThroughTheCultures()
         {
             // 25/12/2020 is not a US date, so en-US fails and en-CA or en-GB reads it day first.
             Assert.Equal(new DateTime(2020, 12, 25), MqCenUtils.IfNullDate("25/12/2020", CultureInfo.InvariantCulture));
@@ -132,7 +132,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J7_PlaceholderFormatting()
+        public void PlaceholderFormatting()
         {
             Assert.Equal("b and a", MqCenUtils.FormatString("%2 and %1", new[] { "a", "b" }));
             string[] ten = { "1", "2", "3", "4", "5", "6", "7", "8", "9", "ten" };
@@ -140,14 +140,14 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J7_PercentInAValueDoesNotFormAPlaceholder()
+        public void PercentInAValueDoesNotFormAPlaceholder()
         {
             Assert.Equal("50%1 off, x", MqCenUtils.FormatString("%2 off, %1", new[] { "x", "50%1" }));
             Assert.Equal("[]", MqCenUtils.FormatString("[%1]", new string[] { null }));
         }
 
         [Fact]
-        public void J8_DatesFromFeeds()
+        public void DatesFromFeeds()
         {
             var expected = new DateTime(2023, 7, 14, 15, 30, 45);
             Assert.Equal(expected, DataConversion.DateTimeTZuluToDateTime("2023-07-14T153045Z"));
@@ -163,7 +163,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J9_DateRanges()
+        public void DateRanges()
         {
             var range = new DateRange("2020-01-01--2020-01-31");
             Assert.True(range.DateInRange(new DateTime(2020, 1, 15)));
@@ -176,7 +176,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J10_Versions()
+        public void Versions()
         {
             Assert.True(SolvoFen.Version.IsVersionGreater("10.10.0", "10.2.1"));
             Assert.False(SolvoFen.Version.IsVersionGreater("1.2", "1.2.0"));
@@ -197,14 +197,14 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J10_NonNumericVersionPartIsSkipped()
+        public void NonNumericVersionPartIsSkipped()
         {
             Assert.True(SolvoFen.Version.IsVersionGreater("1.x.3", "1.5.2"));
             Assert.False(SolvoFen.Version.IsVersionGreater("1.x.1", "1.5.2"));
         }
 
         [Fact]
-        public void J11_ParseLocationPath()
+        public void ParseLocationPath()
         {
             LocationBase location = LocationBase.ParseLocation(@"UK\London\\HQ\ 3 \301");
             Assert.Equal("UK", location.Country);
@@ -218,7 +218,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J12_SplitDownLevelLogon()
+        public void SplitDownLevelLogon()
         {
             var logon = new DownLevelLogon("CORP\\jsmith (John Smith)");
             Assert.Equal("CORP", logon.DomainName);
@@ -229,14 +229,14 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J13_YesNoFromBool()
+        public void YesNoFromBool()
         {
             Assert.Equal(YesNo.Values.Yes, YesNo.Convert(true));
             Assert.Equal(YesNo.Values.No, YesNo.Convert(false));
         }
 
         [Fact]
-        public void J14_KeyValueArgumentStrings()
+        public void KeyValueArgumentStrings()
         {
             Hashtable args = MqArguments.Parse("a=1;bare;b=2;c=x=y");
             Assert.Equal(2, args.Count);
@@ -248,7 +248,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J15_ProcessWideVariables()
+        public void ProcessWideVariables()
         {
             GlobalVariables.Set("TextTests.count", 5);
             GlobalVariables.Set("TextTests.count", "6");
@@ -263,7 +263,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J16_StoredProcedureParameters()
+        public void StoredProcedureParameters()
         {
             var parameters = new ParameterCollection(new List<Parameter>
             {
@@ -277,7 +277,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J17_ExceptionsAndErrorCodes()
+        public void ExceptionsAndErrorCodes()
         {
             var inner = new InvalidOperationException("disk quota");
             MqException wrapped = MqException.Wrap(inner);
@@ -295,7 +295,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J17_ContainsTokenSearchesTheWholeTree()
+        public void ContainsTokenSearchesTheWholeTree()
         {
             var withData = new Exception("outer");
             withData.Data["detail"] = "TOKEN-42";
@@ -307,7 +307,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J18_EncryptionAndHashing()
+        public void EncryptionAndHashing()
         {
             string cipher = Crypto.Encrypt("secret text", "key1");
             Assert.NotEqual("secret text", cipher);
@@ -318,7 +318,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J18_DecryptWithTheWrongSecretGivesNoText()
+        public void DecryptWithTheWrongSecretGivesNoText()
         {
             string cipher = Crypto.Encrypt("secret text", "key1");
             Assert.NotEqual("secret text", Crypto.Decrypt(cipher, "key2"));

@@ -9,7 +9,7 @@ namespace SolvoFen.Tests
     public class UrlMailTests : HostTest
     {
         [Fact]
-        public void J19_QueryStringArguments()
+        public void QueryStringArguments()
         {
             const string url = "http://host/page?a=1&b=x%20y&c=";
             Assert.Equal("?a=1&b=x%20y&c=", new MqUriHelper(url).Query);
@@ -25,7 +25,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J19_FieldWithoutEqualsIsSkippedAndRepeatsKeepTheLast()
+        public void FieldWithoutEqualsIsSkippedAndRepeatsKeepTheLast()
         {
             Hashtable args = new URI("h?a=1&flag&b=2").GetArguments();
             Assert.Equal("1", args["a"]);
@@ -34,7 +34,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J20_BuildUrls()
+        public void BuildUrls()
         {
             Assert.Equal("http://www.x.com/search.aspx", URI.Combine("http://www.x.com/", "/search.aspx"));
             Assert.Equal("http://www.x.com/levelA/levelB#file.aspx?value=XYZ", URI.Combine("http://www.x.com/", "/levelA/", "levelB", "#file.aspx?value=XYZ"));
@@ -50,7 +50,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J20_ParametersSubDomainsAndParts()
+        public void ParametersSubDomainsAndParts()
         {
             Uri withParam = URI.AddParameter(new Uri("http://x.com/p?a=1&b=2"), "a", "new value");
             Assert.Equal("?a=new+value&b=2", withParam.Query);
@@ -63,7 +63,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J24_MimeTypeOfAFileName()
+        public void MimeTypeOfAFileName()
         {
             using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(".solvofentest"))
             {
@@ -84,7 +84,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J26_EmailAddresses()
+        public void EmailAddresses()
         {
             Assert.Equal("\"Ann Lee\" <ann@corp.com>", Email.Build("Ann Lee", "ann@corp.com"));
             Assert.Equal("ann@corp.com", Email.Build("", "ann@corp.com"));
@@ -107,7 +107,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J27_ComposeAnEmailRecord()
+        public void ComposeAnEmailRecord()
         {
             var mail = new Email { Subject = "Hi", Body = "Text", ID = 3 };
             Assert.True(mail.AddTo("Ann", "ann@corp.com"));
@@ -137,7 +137,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J27_ImageTagOptionsComeFromTheRegistry()
+        public void ImageTagOptionsComeFromTheRegistry()
         {
             const string options = @"Software\Pelsavik\CensusWeb\Options";
             Assert.False(Email.ImageTagLogicDisabled());

@@ -99,7 +99,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J22_HttpRestCalls()
+        public void HttpRestCalls()
         {
             using (var server = new WebServer(Answer))
             {
@@ -140,7 +140,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J22_BasicAuthenticationAndResponseCookies()
+        public void BasicAuthenticationAndResponseCookies()
         {
             using (var server = new WebServer(Answer))
             {
@@ -202,7 +202,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J23_SaveAnUploadedFile()
+        public void SaveAnUploadedFile()
         {
             string folder = Path.Combine(NewFolder("upload"), "in");
             HTTPFileUpload.SaveToFile(new UploadRequest("raw body", "first file", "second file"), "a.txt", folder);
@@ -289,7 +289,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J28_SendMail()
+        public void SendMail()
         {
             string attachment = Path.Combine(NewFolder("mail"), "report.txt");
             File.WriteAllText(attachment, "attached text");

@@ -34,7 +34,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J36_IniFiles()
+        public void IniFiles()
         {
             string file = Path.Combine(NewFolder("ini"), "settings.ini");
             var ini = new VNIniMgr(file);
@@ -60,7 +60,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J53_RunAndFindProcesses()
+        public void RunAndFindProcesses()
         {
             IVNProcess runner = new VNProcess();
             var watch = Stopwatch.StartNew();
@@ -111,7 +111,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J54_WindowsServices()
+        public void WindowsServices()
         {
             string name = "SolvoFenTest" + Guid.NewGuid().ToString("N").Substring(0, 6);
             string manual = name + "Manual";
@@ -152,7 +152,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J55_ScheduledTasks()
+        public void ScheduledTasks()
         {
             string exe = Path.Combine(ToolsFolder, "MailSend", "MailSend.exe");
             Directory.CreateDirectory(Path.GetDirectoryName(exe));
@@ -208,7 +208,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J56_DomainSignIn()
+        public void DomainSignIn()
         {
             string accounts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PrincipalContext.ACCOUNTS_FILE);
             File.WriteAllLines(accounts, new[] { @"CORP\ann=S3cret!", @"CORP\bob=other" });
@@ -228,7 +228,7 @@ namespace SolvoFen.Tests
         }
 
         [Fact]
-        public void J57_RegisterADotNetServiceLogsTheMissingInstallUtil()
+        public void RegisterADotNetServiceLogsTheMissingInstallUtil()
         {
             string marker = "SolvoFenService" + Guid.NewGuid().ToString("N") + ".exe";
             DotNetFramework.RegisterService32(marker);
