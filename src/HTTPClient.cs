@@ -233,7 +233,7 @@ namespace SolvoFen
         public T Post<T>(string resource, out System.Net.HttpStatusCode responseStatus)
         {
             var httpResponse = default(IRestResponse<T>);
-            var strabildiOutput = default(T);
+            var dataOutput = default(T);
             responseStatus = System.Net.HttpStatusCode.Ambiguous;
             try
             {
@@ -269,12 +269,12 @@ namespace SolvoFen
                 //Set the class response
                 if (httpResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    strabildiOutput = httpResponse.Data;
-                    MqEventLog.LogInformation("HTTPClient.Post Response OK:\n" + strabildiOutput, MqEventLog.EventLogLevel.Debug, MethodBase.GetCurrentMethod()?.Name);
+                    dataOutput = httpResponse.Data;
+                    MqEventLog.LogInformation("HTTPClient.Post Response OK:\n" + dataOutput, MqEventLog.EventLogLevel.Debug, MethodBase.GetCurrentMethod()?.Name);
                 }
                 else
                 {
-                    MqEventLog.LogInformation("HTTPClient.Post Response Not OK:\n" + strabildiOutput + "\nStatus: " + httpResponse.StatusCode.ToString() + "\nError: " + httpResponse.ErrorMessage, MqEventLog.EventLogLevel.Debug, MethodBase.GetCurrentMethod()?.Name);
+                    MqEventLog.LogInformation("HTTPClient.Post Response Not OK:\n" + dataOutput + "\nStatus: " + httpResponse.StatusCode.ToString() + "\nError: " + httpResponse.ErrorMessage, MqEventLog.EventLogLevel.Debug, MethodBase.GetCurrentMethod()?.Name);
                 }
 
                 //clear the headers so if we call again on this object they're irrelevant
@@ -285,7 +285,7 @@ namespace SolvoFen
                 MqEventLog.LogError(ex);
             }
 
-            return strabildiOutput;
+            return dataOutput;
         }
 
 

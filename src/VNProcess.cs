@@ -62,7 +62,6 @@ namespace SolvoFen
 						CreateNoWindow = true,
 						UseShellExecute = true
 					};
-					psi.CreateNoWindow = true;
 					using (var process = Process.Start(psi))
 					{
 						if (process != null)
@@ -270,29 +269,29 @@ namespace SolvoFen
             string arguments = "";
             try
             {
-                string wmi = GetRunningProcessCommandLine(processID);
+                string commandLine = GetRunningProcessCommandLine(processID);
 
                 // Skips the program part. For "C:\a b\x.exe" -y (path in quotes), the closing
                 // quote is found and the text two characters later, "-y", is returned. Without
                 // quotes, everything after the first space is returned, so an unquoted path
                 // containing spaces is split inside the path.
-                if(wmi.StartsWith("\""))
+                if(commandLine.StartsWith("\""))
                 {
-                    int i = wmi.IndexOf('"', 1);
+                    int i = commandLine.IndexOf('"', 1);
                     if(i > 0)
                     {
-                        if(i + 2 < wmi.Length)
+                        if(i + 2 < commandLine.Length)
                         {
-                            arguments = wmi.Substring(i + 2);
+                            arguments = commandLine.Substring(i + 2);
                         }
                     }
                 }
                 else
                 {
-                    int i = wmi.IndexOf(' ');
+                    int i = commandLine.IndexOf(' ');
                     if(i > 0)
                     {
-                        arguments = wmi.Substring(i + 1);
+                        arguments = commandLine.Substring(i + 1);
                     }
                 }
 

@@ -116,9 +116,9 @@ namespace SolvoFen
                 tasks = new List<string>();
             }
             var filterTasks = new List<string>();
-            using (var taskKnown = new TaskService())
+            using (var taskService = new TaskService())
             {
-                var allTasks = GetAllTasks(taskKnown);
+                var allTasks = GetAllTasks(taskService);
                 foreach (var task in allTasks)
                 {
                     //Check If is known on the tasks list
@@ -145,17 +145,17 @@ namespace SolvoFen
         /// </summary>
         static bool ActionRunsUnderFolder(ExecAction action, string folder)
         {
-            bool flag = false;
+            bool runsUnderFolder = false;
             if (action.Path != null && action.Path.Contains(folder))
             {
-                flag = true;
+                runsUnderFolder = true;
             }
 
             if (action.WorkingDirectory != null && action.WorkingDirectory.Contains(folder))
             {
-                flag = true;
+                runsUnderFolder = true;
             }
-            return flag;
+            return runsUnderFolder;
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace SolvoFen
                         td.Settings.Enabled = enable;
                         //Trigger
                         var trigger = new DailyTrigger { DaysInterval = 1 }; //1=every Day;
-                        var startAt = (DateTime.Now.AddMinutes(wait));
+                        var startAt = DateTime.Now.AddMinutes(wait);
                         trigger.StartBoundary = startAt;
                         trigger.Repetition.Interval = TimeSpan.FromMinutes(runEveryMinutes);
                         trigger.Repetition.Duration = TimeSpan.FromDays(1);
@@ -229,7 +229,6 @@ namespace SolvoFen
             try
             {
                 var matchedTasks = FindTasksByNameContains(phrase);
-                var deletedCount = 0;
 
                 foreach (var task in matchedTasks)
                 {
@@ -238,7 +237,6 @@ namespace SolvoFen
                     {
                         task.Folder.DeleteTask(task.Name);
                         MqEventLog.LogInformationDebug($"Deleted: {fullPath}");
-                        deletedCount++;
                     }
                     catch (Exception ex)
                     {
