@@ -37,7 +37,7 @@ namespace SolvoFen
             {
                 if (!(IsNullValue(field)))
                 {
-                    result = IfNull((object)field.Value);
+                    result = IfNull(field.Value);
                 }
                 return result;
             }
@@ -307,7 +307,7 @@ namespace SolvoFen
         {
             if (mqSQLWhereHelper == null)
             {
-                mqSQLWhereHelper = (MqCenInt.IMqSQLWhereHelper)new MqSQL10.CMqSQLWhereHelper();
+                mqSQLWhereHelper = new MqSQL10.CMqSQLWhereHelper();
             }
         }
 
@@ -780,7 +780,7 @@ namespace SolvoFen
             {
                 if (!(IsNullValue(field)))
                 {
-                    result = MqCenUtils.IfNullDate((object)field.Value);
+                    result = MqCenUtils.IfNullDate(field.Value);
                 }
 
                 return result;

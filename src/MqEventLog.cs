@@ -54,10 +54,7 @@ namespace SolvoFen
 		#region Customizations
 		private const string SPLIT_HEADER = "*** LOG ENTRY SPLITTED BECAUSE TOO LARGE - PART #{0}\r\n\r\n";
 		private const int HEADER_SIZE = 80;
-		/// <summary>
-		/// The with-header limit is the no-header limit plus HEADER_SIZE: 16298 + 80 = 16378.
-		/// </summary>
-		private const int MAX_CHARACTERS_ONE_ENTRY_WITH_HEADER = 16378;
+		private const int MAX_CHARACTERS_ONE_ENTRY_WITH_HEADER = MAX_CHARACTERS_ONE_ENTRY_NOHEADER + HEADER_SIZE;
 		private const int MAX_CHARACTERS_ONE_ENTRY_NOHEADER = 16298;
 
 		private const string SRC_VECTOR_NETWORKS = "Pelsavik";
@@ -546,12 +543,12 @@ namespace SolvoFen
 					{
 						message = message.Substring(0, MAX_CHARACTERS_ONE_ENTRY_WITH_HEADER);
 					}
-					// Event id 3000 is used for every piece whatever the entry type.
-					m_EventLog.WriteEntry(message, entryType, 3000);
+					// The Errors event id is used for every piece whatever the entry type.
+					m_EventLog.WriteEntry(message, entryType, (int)EventID.Errors);
 				}
 				else
 				{
-					m_EventLog.WriteEntry(message, entryType, 3000);
+					m_EventLog.WriteEntry(message, entryType, (int)EventID.Errors);
 				}
 			}
 			catch (Exception e)

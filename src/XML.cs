@@ -95,12 +95,12 @@ namespace SolvoFen
                         // Only ASCII letters, digits and "-._" are kept. Every other character
                         // becomes "x" followed by hex digits. For example, a space (0x20) becomes
                         // "x0020".
-                        if (chXMLchar == Char.Parse("-") ||
-                            chXMLchar == Char.Parse(".") ||
-                            chXMLchar == Char.Parse("_") ||
-                            (chXMLchar >= Char.Parse("A") && chXMLchar <= Char.Parse("Z")) ||
-                            (chXMLchar >= Char.Parse("a") && chXMLchar <= Char.Parse("z")) ||
-                            (chXMLchar >= Char.Parse("0") && chXMLchar <= Char.Parse("9")))
+                        if (chXMLchar == '-' ||
+                            chXMLchar == '.' ||
+                            chXMLchar == '_' ||
+                            (chXMLchar >= 'A' && chXMLchar <= 'Z') ||
+                            (chXMLchar >= 'a' && chXMLchar <= 'z') ||
+                            (chXMLchar >= '0' && chXMLchar <= '9'))
                         {
                             strRet += chXMLchar;
                         }
