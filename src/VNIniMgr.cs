@@ -35,7 +35,7 @@ namespace SolvoFen
 		{
 			// Stored as an absolute path because the profile functions look for a bare file name
 			// in the Windows directory, not the current one.
-			sPath = new FileInfo(sIniPath).FullName.ToString();
+			sPath = new FileInfo(sIniPath).FullName;
 		}
 
 		/// <summary>
